@@ -1,0 +1,5 @@
+using PressureSensorViewer.DesktopApp.ViewModels;
+
+namespace PressureSensorViewer.DesktopApp.Messages;
+
+internal record DismissNotificationMessage(UserNotificationViewModel UserNotification);

@@ -1,0 +1,8 @@
+namespace ObveZa.UnitModels.MovementModels;
+
+public enum MotorDirection
+{
+   Unknown,
+    Clockwise,
+    AntiClockwise
+}

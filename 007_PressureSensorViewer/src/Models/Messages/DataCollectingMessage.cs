@@ -1,0 +1,3 @@
+namespace PressureSensorViewer.Core.Models.Messages;
+
+public record DataCollectingMessage(bool CollectData);

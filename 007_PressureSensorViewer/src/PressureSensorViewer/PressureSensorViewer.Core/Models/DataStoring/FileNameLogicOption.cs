@@ -1,0 +1,8 @@
+namespace PressureSensorViewer.Core.Models.DataStoring
+{
+    public enum FileNameLogicOption
+    {
+        GenerateFileName,
+        EnterFileName,
+    }
+}

@@ -1,0 +1,6 @@
+namespace PressureSensorViewer.Core.Models.Messages
+{
+    public record HardwareUpdatedMessage
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace PressureSensorViewer.Core.Models.UserMessages
+{
+    public enum UserMessageSeverity
+    {
+        Warning,
+        Error,
+    }
+}
