@@ -6,7 +6,7 @@ namespace ObveZa.SerialDeviceModels.Helpers
     {
         private static readonly string HexToStringPattern = "X2";
 
-        public static string ByteArrayToDisplayString(IEnumerable<byte> byteArray)
+        public static string ByteArrayToDisplayString(this IEnumerable<byte> byteArray)
         {
             var list = new List<string>();
 
@@ -37,7 +37,7 @@ namespace ObveZa.SerialDeviceModels.Helpers
             return dataByte.ToString(HexToStringPattern);
         }
 
-        public static string ConvertByteArrayToHexString(IEnumerable<byte> byteArray)
+        public static string ConvertByteArrayToHexString(this IEnumerable<byte> byteArray)
         {
             StringBuilder stringBuilder = new StringBuilder();
 
@@ -50,7 +50,7 @@ namespace ObveZa.SerialDeviceModels.Helpers
             return stringBuilder.ToString();
         }
 
-        public static byte[] GetHexStringBytes(IEnumerable<byte> dataByteArray, Encoding? encoding = null)
+        public static byte[] GetHexStringBytes(this IEnumerable<byte> dataByteArray, Encoding? encoding = null)
         {
             var hexString = ConvertByteArrayToHexString(dataByteArray);
             var targetEncoding = encoding ?? SerialPortHelpers.DefaultEncoding;
@@ -59,7 +59,7 @@ namespace ObveZa.SerialDeviceModels.Helpers
             return bytes;
         }
         
-        public static byte[] GetHexStringBytes(byte data, Encoding? encoding = null)
+        public static byte[] GetHexStringBytes(this byte data, Encoding? encoding = null)
         {
             var hexString = ConvertByteToHexString(data);
             var targetEncoding = encoding ?? SerialPortHelpers.DefaultEncoding;

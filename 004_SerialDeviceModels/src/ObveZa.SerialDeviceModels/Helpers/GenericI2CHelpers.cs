@@ -14,7 +14,7 @@ public static class GenericI2CHelpers
         return (byte)(((byte)deviceAddress << 1) + 1);
     }
 
-    public static byte GetReadByteAsDeviceAddress(byte readAddress)
+    public static byte GetReadByteAsDeviceAddress(this byte readAddress)
     {
         return (byte)(readAddress >> 1);
     }

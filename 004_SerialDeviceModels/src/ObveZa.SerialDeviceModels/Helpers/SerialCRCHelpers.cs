@@ -3,7 +3,7 @@ namespace ObveZa.SerialDeviceModels.Helpers;
 public static class SerialCRCHelpers
 {
     
-    public static byte[] CalculateCRC(IEnumerable<byte> packet)
+    public static byte[] CalculateCRC(this IEnumerable<byte> packet)
     {
         ushort crcWord = 0xFFFF;
 

@@ -6,7 +6,7 @@ public static class SerialChecksumHelpers
 {
     private const int ChecksumLength = 1;
     
-    public static byte CalculateChecksum(IEnumerable<byte> dataPacket)
+    public static byte CalculateChecksum(this IEnumerable<byte> dataPacket)
     {
         byte checksum = 0x00;
         var isFirstByte = true;

@@ -24,7 +24,7 @@ namespace ObveZa.SerialDeviceModels.Helpers
             return ComPortHeader + portName; // Format port name if a number is input.
         }
 
-        public static SerialPort CreateSerialPort(IDeviceConfig deviceConfig, int fallbackBaudRate)
+        public static SerialPort CreateSerialPort(this IDeviceConfig deviceConfig, int fallbackBaudRate)
         {
             if (deviceConfig is null)
             {

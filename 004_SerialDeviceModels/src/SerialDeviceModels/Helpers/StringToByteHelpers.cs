@@ -7,7 +7,7 @@ namespace ObveZa.SerialDeviceModels.Helpers;
 public static class StringToByteHelpers
 {
 
-    public static Result<byte[]> HexStringToBytes(string hexString)
+    public static Result<byte[]> HexStringToBytes(this string hexString)
     {
         // Validate that the input hex string is the appropriate length to convert to bytes; i.e. is with even number of hex characters
         if (hexString.Length % 2 == 1)
