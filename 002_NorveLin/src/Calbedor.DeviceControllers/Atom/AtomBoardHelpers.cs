@@ -41,20 +41,20 @@ namespace ObveZa.NorveLin.Atom
         public static readonly Dictionary<Atom5063SystemState, DegasserSystemState> Atom5063ToDegasserState = new()
         {
             { Atom5063SystemState.Off, DegasserSystemState.Off },
-            { Atom5063SystemState.PumpDown, DegasserSystemState.PumpingDown },
-            { Atom5063SystemState.HighPressure, DegasserSystemState.PumpingDown },
-            { Atom5063SystemState.AtSetpoint, DegasserSystemState.AtSetpoint },
-            { Atom5063SystemState.Fault, DegasserSystemState.Fault },
+            { Atom5063SystemState.PumpDown, DegasserSystemState.PumpDown },
+            { Atom5063SystemState.HighPressure, DegasserSystemState.PumpDown },
+            { Atom5063SystemState.AtSetpoint, DegasserSystemState.VacuumOK },
+            { Atom5063SystemState.Fault, DegasserSystemState.Error },
         };
 
         public static readonly Dictionary<Atom5065SystemState, DegasserSystemState> Atom5065ToDegasserState = new()
         {
             { Atom5065SystemState.Off, DegasserSystemState.Off },
-            { Atom5065SystemState.VeryHighPressure, DegasserSystemState.PumpingDown },
-            { Atom5065SystemState.HighPressure, DegasserSystemState.AtSetpoint },
-            { Atom5065SystemState.LowPressure, DegasserSystemState.AtSetpoint },
-            { Atom5065SystemState.AtSetpoint, DegasserSystemState.AtSetpoint },
-            { Atom5065SystemState.Fault, DegasserSystemState.Fault },
+            { Atom5065SystemState.VeryHighPressure, DegasserSystemState.PumpDown },
+            { Atom5065SystemState.HighPressure, DegasserSystemState.VacuumOK },
+            { Atom5065SystemState.LowPressure, DegasserSystemState.VacuumOK },
+            { Atom5065SystemState.AtSetpoint, DegasserSystemState.VacuumOK },
+            { Atom5065SystemState.Fault, DegasserSystemState.Error },
         };
 
         /// <summary>

@@ -79,14 +79,14 @@ namespace ObveZa.NorveLin.DGUDegassers.Helpers
 		public static readonly Dictionary<DGUDegasserState, DegasserSystemState> DegasserStateDictionary = new()
 		{
 			{ DGUDegasserState.Off, DegasserSystemState.Off },
-			{ DGUDegasserState.Pumpdown, DegasserSystemState.Normal },
+			{ DGUDegasserState.Pumpdown, DegasserSystemState.PumpDown },
 
-			{ DGUDegasserState.BelowThreshold, DegasserSystemState.FinelyControlled },
-			{ DGUDegasserState.AtSetpoint, DegasserSystemState.FinelyControlled },
-			{ DGUDegasserState.AboveThreshold, DegasserSystemState.Normal },
+			{ DGUDegasserState.BelowThreshold, DegasserSystemState.VacuumOK },
+			{ DGUDegasserState.AtSetpoint, DegasserSystemState.VacuumOK },
+			{ DGUDegasserState.AboveThreshold, DegasserSystemState.PumpDown },
 
-			{ DGUDegasserState.Fault, DegasserSystemState.Faulted },
-			{ DGUDegasserState.ClosedLoopFault, DegasserSystemState.Faulted }
+			{ DGUDegasserState.Fault, DegasserSystemState.Error },
+			{ DGUDegasserState.ClosedLoopFault, DegasserSystemState.Error }
 		};
 	}
 }

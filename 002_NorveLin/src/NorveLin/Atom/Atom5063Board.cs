@@ -1,6 +1,7 @@
 using System;
 using System.IO.Ports;
 using System.Linq;
+using ObveZa.NorveLin.Calbedor.CommandSet;
 using ObveZa.SerialDeviceModels.SerialAdapters;
 using ObveZa.SharedDevices.Configs;
 using ObveZa.SharedDevices.Degassers;
@@ -498,7 +499,7 @@ namespace ObveZa.NorveLin.Atom
 		/// </returns>
 		public override Result<Pressure> GetVacuumReadyThreshold()
 		{
-			var sensorValueResult = GetParameter((int)AtomBoardParameter.FaultVacuumThreshold);
+			var sensorValueResult = GetParameter(CalbedorParameter.VacuumThreshold);
 			if (sensorValueResult.Failure)
 			{
 				_logger.Error(_loggerHeader + "Query Command Error: Get Vacuum Ready Threshold.");
@@ -525,7 +526,7 @@ namespace ObveZa.NorveLin.Atom
 			var degasserValue = AtomBoardHelpers.ConvertPressureToDeviceInteger(vacuumThreshold);
 
 			// Send the command.
-			var result = SetParameter((int)AtomBoardParameter.FaultVacuumThreshold, degasserValue);
+			var result = SetParameter(CalbedorParameter.VacuumThreshold, degasserValue);
 			if (result.Failure)
 			{
 				_logger.Error(_loggerHeader + "Send Command Error: Set Vacuum Ready Threshold.");

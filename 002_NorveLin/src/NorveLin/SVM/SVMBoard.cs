@@ -1,8 +1,6 @@
 using System.IO.Ports;
 using ObveZa.NorveLin.Calbedor;
 using ObveZa.NorveLin.Calbedor.CommandSet;
-using ObveZa.NorveLin.Calbedor.Exceptions;
-using ObveZa.NorveLin.SVM.Exceptions;
 using ObveZa.SerialDeviceModels.SerialAdapters;
 using ObveZa.SharedDevices.AnalogIO;
 using ObveZa.SharedDevices.Configs;
@@ -269,7 +267,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </returns>
 	public Result DeactivateAllSolenoids()
 	{
-		Result sendResult = Send(SVMCommand.DeactivateAllSolenoids);
+		Result sendResult = Send(CalbedorCommand.DeactivateSolenoidValve, 0);
 
 		if (sendResult.Failure)
 		{
@@ -299,7 +297,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 			return new Result(exception);
 		}
 
-		Result sendResult = Send(SVMCommand.ActivateSolenoid, 0, solenoidValveNumber);
+		Result sendResult = Send(CalbedorCommand.ActivateSolenoidValve, 0, solenoidValveNumber);
 
 		if (sendResult.Failure)
 		{
@@ -351,7 +349,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 			return new Result(exception);
 		}
 
-		Result sendResult = Send(SVMCommand.DeactivateSolenoid, 0, solenoidValveNumber);
+		Result sendResult = Send(CalbedorCommand.DeactivateSolenoidValve, 0, solenoidValveNumber);
 
 		if (sendResult.Failure)
 		{
@@ -558,7 +556,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 		}
 
 		byte[] encodedVoltageData = encodeVoltageResult.Data;
-		Result sendResult = Send(SVMCommand.ForceAOValueCommand, encodedVoltageData);
+		Result sendResult = Send(CalbedorCommand.SetAnalogOutput, [(byte)channel, .. encodedVoltageData]);
 		if (sendResult.Failure)
 		{
 			string errorMessage = $"{_loggerHeader}Failed to set analog output.";
@@ -609,7 +607,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 		}
 
 		var solenoidId = _solenoidChannelMap[signalName];
-		if (digitalState == DigitalState.On)
+		if (digitalState == DigitalState.High)
 		{
 			return ActivateSolenoidValve(solenoidId);
 		}
@@ -629,7 +627,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	public Result SetPressureSensorRange(Pressure pressureRange)
 	{
 		int pressureMax = (int)pressureRange.GetValueForUnits(SVMBoardHelpers.DefaultPressureUnits);
-		Result setParameterResult = SetParameter(SVMParameter.PSIMaximum, pressureMax);
+		Result setParameterResult = SetParameter(CalbedorParameter.AnalogPressureRange, pressureMax);
 		if (setParameterResult.Failure)
 		{
 			string errorMessage = $"{_loggerHeader}Failed to set pressure sensor range.";
@@ -644,7 +642,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </summary>
 	public Result<Pressure> GetPressureSensorRange()
 	{
-		var getParameterResult = GetParameter(SVMParameter.PSIMaximum);
+		var getParameterResult = GetParameter(CalbedorParameter.AnalogPressureRange);
 
 		if (getParameterResult.Failure)
 		{
@@ -663,7 +661,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </summary>
 	public Result SetPressureSensorMax(int millivoltMaxReading)
 	{
-		Result setParameterResult = SetParameter(SVMParameter.PSIMaximumReading, millivoltMaxReading);
+		Result setParameterResult = SetParameter(CalbedorParameter.AnalogPressureSensorFullScale, millivoltMaxReading);
 		if (setParameterResult.Failure)
 		{
 			string errorMessage = $"{_loggerHeader}Failed to set pressure sensor max.";
@@ -678,7 +676,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </summary>
 	public Result<int> GetPressureSensorMax()
 	{
-		var getParameterResult = GetParameter(SVMParameter.PSIMaximumReading);
+		var getParameterResult = GetParameter(CalbedorParameter.AnalogPressureSensorFullScale);
 
 		if (getParameterResult.Failure)
 		{
@@ -694,7 +692,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </summary>
 	public Result SetPressureSensorZero(int millivoltZeroReading)
 	{
-		Result setParameterResult = SetParameter(SVMParameter.PSIZeroReading, millivoltZeroReading);
+		Result setParameterResult = SetParameter(CalbedorParameter.AnalogPressureSensorZero, millivoltZeroReading);
 		if (setParameterResult.Failure)
 		{
 			string errorMessage = $"{_loggerHeader}Failed to set pressure sensor zero.";
@@ -709,7 +707,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </summary>
 	public Result<int> GetPressureSensorZero()
 	{
-		var getParameterResult = GetParameter(SVMParameter.PSIZeroReading);
+		var getParameterResult = GetParameter(CalbedorParameter.AnalogPressureSensorZero);
 
 		if (getParameterResult.Failure)
 		{
@@ -761,7 +759,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 		}
 
 
-		Result setSlamTimeResult = SetParameter(SVMParameter.SolenoidSlamTime, slamTime);
+		Result setSlamTimeResult = SetParameter(CalbedorParameter.SolenoidSlamTime, slamTime);
 		if (setSlamTimeResult.Failure)
 		{
 			string errorMessage = $"{_loggerHeader}Failed to set solenoid slam time.";
@@ -779,7 +777,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// <inheritdoc cref="SetSolenoidSlamTime(int)"/>
 	public Result<int> GetSolenoidSlamTime()
 	{
-		var getSlamTimeResult = GetParameter(SVMParameter.SolenoidSlamTime);
+		var getSlamTimeResult = GetParameter(CalbedorParameter.SolenoidSlamTime);
 		if (getSlamTimeResult.Failure)
 		{
 			string failureMessage = _loggerHeader + "Failed to get slam time.";
@@ -827,7 +825,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 			return Result.Ok;
 		}
 
-		Result setDutyCycleResult = SetParameter(SVMParameter.SolenoidDutyCycle, dutyCycle);
+		Result setDutyCycleResult = SetParameter(CalbedorParameter.SolenoidHoldDutyCycle, dutyCycle);
 		if (setDutyCycleResult.Failure)
 		{
 			string errorMessage = $"{_loggerHeader}Failed to set duty cycle.";
@@ -846,7 +844,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// <inheritdoc cref="SetDutyCycle(int)"/>
 	public Result<int> GetDutyCycle()
 	{
-		Result<int> getDutyCycleResult = GetParameter(SVMParameter.SolenoidDutyCycle);
+		Result<int> getDutyCycleResult = GetParameter(CalbedorParameter.SolenoidHoldDutyCycle);
 
 		if (getDutyCycleResult.Failure)
 		{
@@ -871,7 +869,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </returns>
 	public Result SetADCReferenceLevel(SVMVoltageReference adcReferenceLevel)
 	{
-		Result setParameterResult = SetParameter(SVMParameter.ADCReferenceLevel, adcReferenceLevel.Value);
+		Result setParameterResult = SetParameter(CalbedorParameter.ADCReferenceVoltage, adcReferenceLevel.Value);
 
 		if (setParameterResult.Failure)
 		{
@@ -889,7 +887,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// <returns><see cref="SVMVoltageReference"/> containing the reference level.</returns>
 	public Result<SVMVoltageReference> GetADCReferenceLevel()
 	{
-		Result<int> getReadLevelResult = GetParameter(SVMParameter.ADCReferenceLevel);
+		Result<int> getReadLevelResult = GetParameter(CalbedorParameter.ADCReferenceVoltage);
 		if (getReadLevelResult.Failure)
 		{
 			string failureMessage = _loggerHeader + "Failed to get ADC reference level.";
@@ -919,7 +917,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	{
 		const int responseParameterSize = 2;
 		Result<int> readResult = QueryInt(
-				SVMCommand.ReadADCChannel,
+				CalbedorCommand.GetADCChannelValue,
 				(byte)channel,
 				responseParameterSize);
 		if (readResult.Failure)
@@ -944,7 +942,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </returns>
 	public Result SetDACReferenceLevel(SVMVoltageReference dacReferenceLevel)
 	{
-		Result setParameterResult = SetParameter(SVMParameter.DACReferenceLevel, dacReferenceLevel.Value);
+		Result setParameterResult = SetParameter(CalbedorParameter.DACReferenceVoltage, dacReferenceLevel.Value);
 
 		if (setParameterResult.Failure)
 		{
@@ -963,7 +961,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 
 	public Result<SVMVoltageReference> GetDACReferenceLevel()
 	{
-		Result<int> getReadLevelResult = GetParameter(SVMParameter.DACReferenceLevel);
+		Result<int> getReadLevelResult = GetParameter(CalbedorParameter.DACReferenceVoltage);
 		if (getReadLevelResult.Failure)
 		{
 			string failureMessage = _loggerHeader + "Failed to get DAC reference level.";

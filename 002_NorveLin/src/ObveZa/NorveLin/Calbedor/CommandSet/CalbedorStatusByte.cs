@@ -22,6 +22,7 @@ namespace ObveZa.NorveLin.Calbedor.CommandSet
         CommandTimeout = 0x0E,
         NoCarriageReturn = 0x0F,
         NonHexCharacter = 0x10,
+        NotReady = 0x11,
         DeviceNumberOutOfRange = 0x12,
     }
 }

@@ -104,7 +104,7 @@ namespace ObveZa.NorveLin.RheoLink
                 throw exception;
             }
 
-            if (serialProtocolType == SerialProtocolType.Uart)
+            if (serialProtocolType == SerialProtocolType.UART)
             {
                 SerialInterface = new RheoLinkUartInterface(deviceConfig, DefaultBaudRate);
             }

@@ -657,7 +657,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
             return send;
         }
 
-
+        DeviceAddress = deviceAddress;
         // Wait for previous command to complete:
         Result deviceAddressTimeout = this.WaitForPreviousCommandToComplete();
         return deviceAddressTimeout;

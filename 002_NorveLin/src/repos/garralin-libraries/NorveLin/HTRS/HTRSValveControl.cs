@@ -5,7 +5,7 @@ using ObveZa.SharedDevices.Shared;
 using ObveZa.SharedDevices.ValveControls;
 using ObveZa.UnitModels;
 using System.IO.Ports;
-using static ObveZa.NorveLin.RheoLink.RheolinkCommandSet;
+using static ObveZa.NorveLin.RheoLink.CommandSet.RheoLinkCommand;
 
 namespace ObveZa.NorveLin.HTRS;
 

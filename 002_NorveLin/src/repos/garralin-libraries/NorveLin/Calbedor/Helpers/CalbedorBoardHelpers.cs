@@ -1,5 +1,4 @@
 using ObveZa.NorveLin.Calbedor.CommandSet;
-using ObveZa.NorveLin.Calbedor.Models;
 using ObveZa.UnitModels;
 
 namespace ObveZa.NorveLin.Calbedor.Helpers;
