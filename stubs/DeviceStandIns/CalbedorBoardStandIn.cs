@@ -1,0 +1,165 @@
+// Stand-in for a CALBEDOR board (hardware not available here). It answers the CALBEDOR packet protocol that
+// CALBEDORProtocolMessage builds and CALBEDORProtocolHelpers parses: request LEN CMD DEV ARGS CRC (the CRC
+// also covers the board's address), reply STATUS LEN DATA CRC. It sits on the dongle stand-in's I2C bus, or
+// on its own pseudo-terminal through CalbedorUartStandIn.
+using System.Buffers.Binary;
+using System.Text;
+using ObveZa.NorveLin.Calbedor.CommandSet;
+using ObveZa.SerialDeviceModels.Helpers;
+
+namespace DeviceStandIns;
+
+/// <summary>
+/// Plays a CALBEDOR board: identity strings, parameters, address, command status, solenoids and analog signals.
+/// </summary>
+public class CalbedorBoardStandIn(int address) : II2CDevice
+{
+    private byte[] _reply = [];
+
+    public int Address { get; private set; } = address;
+    public Dictionary<byte, string> Strings { get; } = new()
+    {
+        [CalbedorCommand.GetFirmware] = "FW-5000-01", [CalbedorCommand.GetFirmwareRevision] = "B2",
+        [CalbedorCommand.GetPartNumber] = "CAL-BOARD", [CalbedorCommand.GetSerialNumber] = "SN00042",
+        [CalbedorCommand.GetRevision] = "A1", [CalbedorCommand.GetPcbPN] = "PCB-77",
+    };
+    public Dictionary<byte, int> Parameters { get; } = [];
+    public Dictionary<byte, int> DeviceParameters { get; } = [];
+    public byte[] ManufactureDate { get; private set; } = [24, 5, 17];
+    public byte[] DeviceStatus { get; set; } = new byte[5];
+    public bool[] Solenoids { get; } = new bool[11];
+    public int[] AnalogOutputs { get; } = new int[2];
+    public int[] AdcCounts { get; } = new int[5];
+    public int Resets { get; private set; }
+
+    public void Write(byte[] data) => _reply = Handle(data);
+
+    public byte[] Read(int count) => [.. _reply.Take(count), .. Enumerable.Repeat((byte)0xFF, Math.Max(0, count - _reply.Length))];
+
+    /// <summary>Answers one request packet.</summary>
+    public byte[] Handle(byte[] packet)
+    {
+        if (packet.Length < 5 || packet[0] != packet.Length)
+        {
+            return Reply(CalbedorStatusByte.IncorrectPacketSize);
+        }
+
+        byte[] addressed = [(byte)Address, .. packet[..^2]];
+        if (!addressed.CalculateCRC().SequenceEqual(packet[^2..]))
+        {
+            return Reply(CalbedorStatusByte.BadCRC);
+        }
+
+        var data = Execute(packet[1], packet[2], packet[3..^2], out var status);
+        return Reply(status, data);
+    }
+
+    /// <summary>Carries out a command; a derived board adds its own commands and falls back on this.</summary>
+    protected virtual byte[] Execute(byte command, byte deviceNumber, byte[] arguments, out CalbedorStatusByte status)
+    {
+        status = CalbedorStatusByte.Completed;
+        switch (command)
+        {
+            case CalbedorCommand.GetFirmwareRevision or CalbedorCommand.GetRevision or CalbedorCommand.GetPcbRev:
+                return Encoding.ASCII.GetBytes(Strings.GetValueOrDefault(command, "--"));
+            case var _ when Strings.TryGetValue(command, out var text):
+                return [(byte)(text.Length + 2), .. Encoding.ASCII.GetBytes(text), 0];
+            case CalbedorCommand.SetPartNumber or CalbedorCommand.SetSerialNumber or CalbedorCommand.SetRevision:
+                var getter = command == CalbedorCommand.SetPartNumber ? CalbedorCommand.GetPartNumber
+                    : command == CalbedorCommand.SetSerialNumber ? CalbedorCommand.GetSerialNumber : CalbedorCommand.GetRevision;
+                Strings[getter] = Encoding.ASCII.GetString(arguments[1..^1]);
+                return [];
+            case CalbedorCommand.GetManufactureDate:
+                return ManufactureDate;
+            case CalbedorCommand.SetManufactureDate:
+                ManufactureDate = arguments;
+                return [];
+            case CalbedorCommand.SetAddress:
+                Address = arguments[0];
+                return [];
+            case CalbedorCommand.Reset:
+                Resets++;
+                return [];
+            case CalbedorCommand.GetCommandStatus:
+                return [(byte)CalbedorStatusByte.Completed];
+            case CalbedorCommand.GetDeviceStatus:
+                return DeviceStatus;
+            case CalbedorCommand.GetParameter or CalbedorCommand.GetDeviceParameter:
+                var table = command == CalbedorCommand.GetParameter ? Parameters : DeviceParameters;
+                if (!table.TryGetValue(arguments[0], out var value))
+                {
+                    status = CalbedorStatusByte.ParameterUnknown;
+                    return [];
+                }
+                return Int32(value);
+            case CalbedorCommand.SetParameter or CalbedorCommand.SetDeviceParameter when arguments.Length == 5:
+                (command == CalbedorCommand.SetParameter ? Parameters : DeviceParameters)[arguments[0]] =
+                    BinaryPrimitives.ReadInt32BigEndian(arguments.AsSpan(1));
+                return [];
+            case CalbedorCommand.ActivateSolenoidValve or CalbedorCommand.DeactivateSolenoidValve:
+                var on = command == CalbedorCommand.ActivateSolenoidValve;
+                if (arguments.Length == 0 && !on) Array.Fill(Solenoids, false);
+                else if (arguments.Length == 1 && arguments[0] is >= 1 and <= 10) Solenoids[arguments[0]] = on;
+                else status = CalbedorStatusByte.ParameterOutOfRange;
+                return [];
+            case CalbedorCommand.SetAnalogOutput when arguments.Length == 3 && arguments[0] <= 1:
+                AnalogOutputs[arguments[0]] = BinaryPrimitives.ReadUInt16BigEndian(arguments.AsSpan(1));
+                return [];
+            case CalbedorCommand.GetADCChannelValue when arguments.Length == 1 && arguments[0] <= 4:
+                return [(byte)(AdcCounts[arguments[0]] >> 8), (byte)AdcCounts[arguments[0]]];
+            default:
+                status = CalbedorStatusByte.BadCommand;
+                return [];
+        }
+    }
+
+    protected static byte[] Int32(int value)
+    {
+        var bytes = new byte[4];
+        BinaryPrimitives.WriteInt32BigEndian(bytes, value);
+        return bytes;
+    }
+
+    private static byte[] Reply(CalbedorStatusByte status, byte[]? data = null)
+    {
+        data ??= [];
+        byte[] packet = [(byte)status, (byte)(data.Length + 3), .. data];
+        return [.. packet, .. packet.CalculateCRC()];
+    }
+}
+
+/// <summary>
+/// Plays CALBEDOR boards on UART: a request is the address + 128 as one character, the packet in hex and '\r';
+/// the board at that address answers '*', its reply in hex and '\r'. No board there, no answer.
+/// </summary>
+public class CalbedorUartStandIn(string portPath) : PseudoTerminal(portPath)
+{
+    public List<CalbedorBoardStandIn> Boards { get; } = [];
+
+    protected override byte[] Answer(List<byte> input)
+    {
+        var end = input.IndexOf((byte)'\r');
+        if (end < 0)
+        {
+            return [];
+        }
+
+        var request = input.GetRange(0, end).ToArray();
+        input.RemoveRange(0, end + 1);
+        var board = Boards.FirstOrDefault(x => request.Length > 0 && x.Address == request[0] - 128);
+        if (board is null)
+        {
+            return [];
+        }
+
+        try
+        {
+            var reply = board.Handle(Convert.FromHexString(Encoding.Latin1.GetString(request, 1, request.Length - 1)));
+            return Encoding.Latin1.GetBytes("*" + Convert.ToHexString(reply) + "\r");
+        }
+        catch (FormatException)
+        {
+            return [];
+        }
+    }
+}
