@@ -4,6 +4,7 @@ using DeviceStandIns;
 var devices = new Dictionary<string, Func<string, IDisposable>>
 {
     ["dongle"] = path => new CalbedorDongleStandIn(path) { Bus = { new PS200StandIn(0x28, 200001), new PS145StandIn(0x29, "PS145-0001", 0x1234567) } },
+    ["additel"] = path => new AdditelStandIn(path),
     ["board"] = path => new CalbedorUartStandIn(path) { Boards = { new CalbedorBoardStandIn(0x20) } },
 };
 

@@ -72,11 +72,19 @@ public abstract class PseudoTerminal : IDisposable
             lock (_input)
             {
                 _input.AddRange(buffer.AsSpan(0, count));
-                var reply = Answer(_input);
-                if (reply.Length > 0)
-                {
-                    write(_masterFd, reply, reply.Length);
-                }
+                Send(Answer(_input));
+            }
+        }
+    }
+
+    /// <summary>Writes to the caller; a device that streams calls it from its own thread.</summary>
+    protected void Send(byte[] data)
+    {
+        lock (_thread)
+        {
+            if (data.Length > 0 && _running)
+            {
+                write(_masterFd, data, data.Length);
             }
         }
     }

@@ -180,8 +180,13 @@ namespace ObveZa.PressureMeterDevices.Additel
                 return new Result<string>(responseResult.Exception);
             }
 
-            var deviceSerialNumber = responseResult.Data;
-            SerialNumber = deviceSerialNumber;
+            var deviceSerialNumber = AdditelCommunicationHelpers.ProcessResponse(instruction, responseResult.Data);
+            if (deviceSerialNumber.Failure)
+            {
+                return deviceSerialNumber;
+            }
+
+            SerialNumber = deviceSerialNumber.Data;
 
             _logger.Info($"Serial number for {Name} is {SerialNumber}.");
             return SerialNumber;
@@ -207,6 +212,7 @@ namespace ObveZa.PressureMeterDevices.Additel
         {
             _serialPort.DataReceived -= new SerialDataReceivedEventHandler(SerialPort_DataReceived);
             _isCollecting = false;
+            _serialPort.DiscardInBuffer(); // readings already received are not the reply
             return SetContinousDataSetting(false);
         }
 
@@ -327,8 +333,13 @@ namespace ObveZa.PressureMeterDevices.Additel
                 return new Result<double>(response.Exception);
             }
 
-            string responseString = response.Data;
-            var scanRateResult = AdditelCommunicationHelpers.ParseStringForScanRate(responseString);
+            var responseString = AdditelCommunicationHelpers.ProcessResponse(scanRateInstruction, response.Data);
+            if (responseString.Failure)
+            {
+                return new Result<double>(responseString.Exception);
+            }
+
+            var scanRateResult = AdditelCommunicationHelpers.ParseStringForScanRate(responseString.Data);
 
             if (scanRateResult.Failure)
             {
