@@ -23,7 +23,13 @@ public class CalbedorBoardStandIn(int address) : II2CDevice
         [CalbedorCommand.GetPartNumber] = "CAL-BOARD", [CalbedorCommand.GetSerialNumber] = "SN00042",
         [CalbedorCommand.GetRevision] = "A1", [CalbedorCommand.GetPcbPN] = "PCB-77",
     };
-    public Dictionary<byte, int> Parameters { get; } = [];
+    public Dictionary<byte, int> Parameters { get; } = new()
+    {
+        [CalbedorParameter.AnalogPressureRange] = 100, [CalbedorParameter.AnalogPressureSensorFullScale] = 4500,
+        [CalbedorParameter.AnalogPressureSensorZero] = 500, [CalbedorParameter.SolenoidSlamTime] = 100,
+        [CalbedorParameter.SolenoidHoldDutyCycle] = 50, [CalbedorParameter.ADCReferenceVoltage] = 0,
+        [CalbedorParameter.DACReferenceVoltage] = 0,
+    };
     public Dictionary<byte, int> DeviceParameters { get; } = [];
     public byte[] ManufactureDate { get; private set; } = [24, 5, 17];
     public byte[] DeviceStatus { get; set; } = new byte[5];

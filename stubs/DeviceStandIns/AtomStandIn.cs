@@ -1,0 +1,53 @@
+// Stand-in for an Atom 5063 or 5065 degasser board (hardware not available here): a CALBEDOR board that also
+// takes the pump control (SetControl) and answers GetStatus with its process values as 16-bit integers. While
+// the pump runs its vacuum falls from ambient toward the setpoint, and its state follows the vacuum.
+using ObveZa.NorveLin.Calbedor.CommandSet;
+
+namespace DeviceStandIns;
+
+/// <summary>
+/// Plays an Atom degasser board; <paramref name="is5065"/> picks the 5065 status layout over the 5063 one.
+/// </summary>
+public class AtomStandIn(int address, bool is5065) : CalbedorBoardStandIn(address)
+{
+    private const double AmbientMillimetersOfMercury = 760;
+    private DateTime? _pumpStarted;
+
+    public TimeSpan PumpDownTime { get; set; } = TimeSpan.FromSeconds(0.5);
+    public bool IsPumping => _pumpStarted is not null;
+
+    /// <summary>The vacuum in mmHg.</summary>
+    public double Vacuum
+    {
+        get
+        {
+            var setPoint = Parameters.GetValueOrDefault(CalbedorParameter.SetPoint, 500) / 10.0;
+            if (_pumpStarted is null) return AmbientMillimetersOfMercury;
+            var progress = Math.Min(1, (DateTime.Now - _pumpStarted.Value) / PumpDownTime);
+            return AmbientMillimetersOfMercury - (AmbientMillimetersOfMercury - setPoint) * progress;
+        }
+    }
+
+    protected override byte[] Execute(byte command, byte deviceNumber, byte[] arguments, out CalbedorStatusByte status)
+    {
+        status = CalbedorStatusByte.Completed;
+        if (command == CalbedorCommand.SetControl && arguments.Length == 1 && arguments[0] <= 1)
+        {
+            _pumpStarted = arguments[0] == 1 ? _pumpStarted ?? DateTime.Now : null;
+            return [];
+        }
+
+        if (command != CalbedorCommand.GetStatus || arguments.Length != 2 || arguments[0] + arguments[1] > 11)
+        {
+            return base.Execute(command, deviceNumber, arguments, out status);
+        }
+
+        var vacuum = (int)Math.Round(Vacuum * 10);
+        var speed = IsPumping ? 12000 : 0;
+        var atSetpoint = IsPumping && Vacuum <= Parameters.GetValueOrDefault(CalbedorParameter.SetPoint, 500) / 10.0 + 1;
+        int state = !IsPumping ? 0 : is5065 ? (atSetpoint ? 2 : 4) : (atSetpoint ? 3 : 1);
+        int[] values = is5065 ? [state, vacuum, speed, 0, 0, speed, 0, vacuum * 10, 0, 0, 0]
+            : [state, 0, 0, vacuum, speed, 0, 0, 0, 0, 0, 0];
+        return values.Skip(arguments[1]).Take(arguments[0]).SelectMany(x => new[] { (byte)(x >> 8), (byte)x }).ToArray();
+    }
+}
