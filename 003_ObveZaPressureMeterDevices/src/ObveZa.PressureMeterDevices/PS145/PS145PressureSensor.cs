@@ -26,7 +26,7 @@ public class PS145PressureSensor : BaseCalbedorBoard, IPressureSensor, IBusAddre
     }
 
     /// <summary>
-    /// Asks the device for its status and pressure units, so connecting fails where no PS145 answers.
+    /// Asks the device for its status, pressure units and serial number, so connecting fails where no PS145 answers.
     /// </summary>
     public override Result Initialize()
     {
@@ -62,7 +62,7 @@ public class PS145PressureSensor : BaseCalbedorBoard, IPressureSensor, IBusAddre
         }
 
         _pressureUnits = pressureUnits.Data;
-        return Result.Ok;
+        return GetSerialNumber();
     }
 
     public Result<Pressure> GetPressure()

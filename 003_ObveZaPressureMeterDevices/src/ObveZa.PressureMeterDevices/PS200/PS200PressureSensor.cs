@@ -38,7 +38,8 @@ public class PS200PressureSensor : BaseDevice, IPressureSensor, IBusAddressedDev
     }
 
     /// <summary>
-    /// Opens the host and puts the sensor in pressure reading mode; fails where no device acknowledges.
+    /// Opens the host, reads the serial number and puts the sensor in pressure reading mode; fails where no
+    /// device acknowledges.
     /// </summary>
     public Result Connect()
     {
@@ -47,6 +48,12 @@ public class PS200PressureSensor : BaseDevice, IPressureSensor, IBusAddressedDev
         if (connect.Failure)
         {
             return connect;
+        }
+
+        var serialNumber = GetSerialNumber();
+        if (serialNumber.Failure)
+        {
+            return serialNumber;
         }
 
         var send = I2CHost.Send(DeviceAddress, PS200CommandHelpers.BuildWritePacket(PS200Command.EnterPressureReadingMode));

@@ -1,5 +1,3 @@
-using ObveZa.PressureMeterDevices.PressureFrames;
-using ObveZa.SharedServices.Messenger.Messages;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using OxyPlot;

@@ -1,4 +1,3 @@
-using ObveZa.SharedServices.ExtensionMethods;
 using PressureSensorViewer.Core.Models;
 using PressureSensorViewer.Core.Models.Messages;
 using PressureSensorViewer.Core.Models.PressureSensorData;
@@ -10,7 +9,6 @@ using System.Windows;
 using System.Windows.Media;
 using System;
 using PressureSensorViewer.Core.Models.UserMessages;
-using ObveZa.SharedServices.Messenger.Messages;
 using ObveZa.UnitModels.PressureModels;
 
 namespace PressureSensorViewer.DesktopApp.ViewModels

@@ -1,4 +1,3 @@
-using ObveZa.SharedServices.Messenger.Messages;
 using MvvmCross.Commands;
 using PressureSensorViewer.Core.Models.UserMessages;
 using PressureSensorViewer.Core.Services;

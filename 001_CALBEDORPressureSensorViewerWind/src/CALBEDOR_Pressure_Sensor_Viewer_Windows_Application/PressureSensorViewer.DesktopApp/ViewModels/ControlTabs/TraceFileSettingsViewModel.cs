@@ -88,7 +88,7 @@ public class TraceFileSettingsViewModel : MvxViewModel
     }
 
     public bool GenerateFileName =>
-        _applicationSettings.FileNameLogicSetting == FileNameLogicOption.GenerateAutomaticName;
+        _applicationSettings.FileNameLogicSetting == FileNameLogicOption.GenerateFileName;
     
     public bool EnterFileName =>
         _applicationSettings.FileNameLogicSetting == FileNameLogicOption.EnterFileName;
