@@ -13,7 +13,7 @@ public class AtomStandIn(int address, bool is5065) : CalbedorBoardStandIn(addres
     private const double AmbientMillimetersOfMercury = 760;
     private DateTime? _pumpStarted;
 
-    public TimeSpan PumpDownTime { get; set; } = TimeSpan.FromSeconds(0.5);
+    public TimeSpan PumpDownTime { get; set; } = TimeSpan.FromSeconds(1);
     public bool IsPumping => _pumpStarted is not null;
 
     /// <summary>The vacuum in mmHg.</summary>

@@ -13,7 +13,7 @@ public sealed class DGUDegasserTests : IDisposable
 
     public DGUDegasserTests()
     {
-        _board = new DGUDegasserBoard("DGU", _standIn.PortPath) { ReceiveTimeout = TimeSpan.FromMilliseconds(100) };
+        _board = new DGUDegasserBoard("DGU", _standIn.PortPath) { ReceiveTimeout = TimeSpan.FromMilliseconds(300) };
         _board.Connect();
     }
 
@@ -36,6 +36,7 @@ public sealed class DGUDegasserTests : IDisposable
     [Fact]
     public void Degasser_PumpsDownToItsSetpointAndStops()
     {
+        _standIn.PumpDownTime = TimeSpan.FromSeconds(3);
         Assert.Equal(DegasserSystemState.Off, _board.GetSystemState().Data);
         Assert.Equal(100, _board.GetSetPoint().Data.InMillimetersOfMercury(), 3);
         Assert.Equal(760, _board.GetActualVacuum().Data.InMillimetersOfMercury(), 3);
@@ -43,7 +44,7 @@ public sealed class DGUDegasserTests : IDisposable
         Assert.Equal(DGUDegasserState.Pumpdown, _board.GetDegasserSystemState().Data);
         Assert.Equal(DegasserSystemState.PumpDown, _board.GetSystemState().Data);
         Assert.Equal(1500, _board.GetActualMotorSpeed().Data, 3);
-        Assert.True(SpinWait.SpinUntil(() => _board.GetSystemState().Data == DegasserSystemState.VacuumOK, 5000));
+        Assert.True(SpinWait.SpinUntil(() => _board.GetSystemState().Data == DegasserSystemState.VacuumOK, 10000));
         Assert.Equal(100, _board.GetActualVacuum().Data.InMillimetersOfMercury(), 0);
         Assert.Equal(3000, _board.GetMaximumRpm().Data, 3);
         Assert.Equal(200, _board.GetVacuumReadyThreshold().Data.InMillimetersOfMercury(), 3);
