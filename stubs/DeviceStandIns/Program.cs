@@ -3,7 +3,7 @@ using DeviceStandIns;
 
 var devices = new Dictionary<string, Func<string, IDisposable>>
 {
-    ["dongle"] = path => new CalbedorDongleStandIn(path) { Bus = { new PS200StandIn(0x28, 200001), new PS145StandIn(0x29, "PS145-0001", 0x1234567) } },
+    ["dongle"] = path => new CalbedorDongleStandIn(path) { Bus = { new PS200StandIn(0x28, 200001), new PS145StandIn(0x29, "PS145-0001", 0x1234567), new CalbedorBoardStandIn(0x20) } },
     ["additel"] = path => new AdditelStandIn(path),
     ["valve"] = path => new RheoLinkUartStandIn(path, new RheoLinkValveStandIn(0x20, 6)),
     ["dgu"] = path => new DGUDegasserStandIn(path),

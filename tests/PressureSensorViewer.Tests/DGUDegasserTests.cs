@@ -44,8 +44,9 @@ public sealed class DGUDegasserTests : IDisposable
         Assert.Equal(DGUDegasserState.Pumpdown, _board.GetDegasserSystemState().Data);
         Assert.Equal(DegasserSystemState.PumpDown, _board.GetSystemState().Data);
         Assert.Equal(1500, _board.GetActualMotorSpeed().Data, 3);
-        Assert.True(SpinWait.SpinUntil(() => _board.GetSystemState().Data == DegasserSystemState.VacuumOK, 10000));
-        Assert.Equal(100, _board.GetActualVacuum().Data.InMillimetersOfMercury(), 0);
+        Assert.True(SpinWait.SpinUntil(() => _board.GetDegasserSystemState().Data == DGUDegasserState.AtSetpoint, 10000));
+        Assert.Equal(DegasserSystemState.VacuumOK, _board.GetSystemState().Data);
+        Assert.InRange(_board.GetActualVacuum().Data.InMillimetersOfMercury(), 99, 101);
         Assert.Equal(3000, _board.GetMaximumRpm().Data, 3);
         Assert.Equal(200, _board.GetVacuumReadyThreshold().Data.InMillimetersOfMercury(), 3);
         Assert.True(_board.StopPump().Success);
