@@ -47,7 +47,7 @@ public abstract class PseudoTerminal : IDisposable
     }
 
     /// <summary>
-    /// Takes what the caller has written so far, removes the requests it answers from it, and returns the reply
+    /// Takes what the caller has written so far, removes the first request from it, and returns its reply
     /// (empty while a request is still incomplete).
     /// </summary>
     protected abstract byte[] Answer(List<byte> input);
@@ -72,7 +72,13 @@ public abstract class PseudoTerminal : IDisposable
             lock (_input)
             {
                 _input.AddRange(buffer.AsSpan(0, count));
-                Send(Answer(_input));
+                int left;
+                do
+                {
+                    left = _input.Count;
+                    Send(Answer(_input)); // one request at a time, while whole ones are waiting
+                }
+                while (_input.Count > 0 && _input.Count < left);
             }
         }
     }
