@@ -104,7 +104,7 @@ public class CalbedorBoardStandIn(int address) : II2CDevice
                 return [];
             case CalbedorCommand.ActivateSolenoidValve or CalbedorCommand.DeactivateSolenoidValve:
                 var on = command == CalbedorCommand.ActivateSolenoidValve;
-                if (arguments.Length == 0 && !on) Array.Fill(Solenoids, false);
+                if (arguments is [0] && !on) Array.Fill(Solenoids, false);
                 else if (arguments.Length == 1 && arguments[0] is >= 1 and <= 10) Solenoids[arguments[0]] = on;
                 else status = CalbedorStatusByte.ParameterOutOfRange;
                 return [];

@@ -267,7 +267,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </returns>
 	public Result DeactivateAllSolenoids()
 	{
-		Result sendResult = Send(CalbedorCommand.DeactivateSolenoidValve, 0);
+		Result sendResult = Send(CalbedorCommand.DeactivateSolenoidValve, 0, SVMBoardHelpers.DeactivateAllSolenoidsArgument);
 
 		if (sendResult.Failure)
 		{
