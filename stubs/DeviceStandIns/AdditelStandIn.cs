@@ -33,15 +33,8 @@ public sealed class AdditelStandIn : PseudoTerminal
 
     protected override byte[] Answer(List<byte> input)
     {
-        var end = input.IndexOf((byte)'\n');
-        if (end < 0)
-        {
-            return [];
-        }
-
-        var fields = Encoding.Latin1.GetString(input.GetRange(0, end).ToArray()).Split(':');
-        input.RemoveRange(0, end + 1);
-        if (fields.Length < 3 || !int.TryParse(fields[0], out var address) || address != Address)
+        var fields = TakeLine(input, (byte)'\n')?.Split(':');
+        if (fields is null || fields.Length < 3 || !int.TryParse(fields[0], out var address) || address != Address)
         {
             return [];
         }

@@ -2,6 +2,7 @@
 // takes the pump control (SetControl) and answers GetStatus with its process values as 16-bit integers. While
 // the pump runs its vacuum falls from ambient toward the setpoint, and its state follows the vacuum.
 using ObveZa.NorveLin.Calbedor.CommandSet;
+using ObveZa.NorveLin.Calbedor.Helpers;
 
 namespace DeviceStandIns;
 
@@ -16,15 +17,17 @@ public class AtomStandIn(int address, bool is5065) : CalbedorBoardStandIn(addres
     public TimeSpan PumpDownTime { get; set; } = TimeSpan.FromSeconds(1);
     public bool IsPumping => _pumpStarted is not null;
 
+    /// <summary>The setpoint in mmHg.</summary>
+    public double SetPoint => Parameters.GetValueOrDefault(CalbedorParameter.SetPoint, 500) / 10.0;
+
     /// <summary>The vacuum in mmHg.</summary>
     public double Vacuum
     {
         get
         {
-            var setPoint = Parameters.GetValueOrDefault(CalbedorParameter.SetPoint, 500) / 10.0;
             if (_pumpStarted is null) return AmbientMillimetersOfMercury;
             var progress = Math.Min(1, (DateTime.Now - _pumpStarted.Value) / PumpDownTime);
-            return AmbientMillimetersOfMercury - (AmbientMillimetersOfMercury - setPoint) * progress;
+            return AmbientMillimetersOfMercury - (AmbientMillimetersOfMercury - SetPoint) * progress;
         }
     }
 
@@ -44,10 +47,10 @@ public class AtomStandIn(int address, bool is5065) : CalbedorBoardStandIn(addres
 
         var vacuum = (int)Math.Round(Vacuum * 10);
         var speed = IsPumping ? 12000 : 0;
-        var atSetpoint = IsPumping && Vacuum <= Parameters.GetValueOrDefault(CalbedorParameter.SetPoint, 500) / 10.0 + 1;
+        var atSetpoint = IsPumping && Vacuum <= SetPoint + 1;
         int state = !IsPumping ? 0 : is5065 ? (atSetpoint ? 2 : 4) : (atSetpoint ? 3 : 1);
         int[] values = is5065 ? [state, vacuum, speed, 0, 0, speed, 0, vacuum * 10, 0, 0, 0]
             : [state, 0, 0, vacuum, speed, 0, 0, 0, 0, 0, 0];
-        return values.Skip(arguments[1]).Take(arguments[0]).SelectMany(x => new[] { (byte)(x >> 8), (byte)x }).ToArray();
+        return values.Skip(arguments[1]).Take(arguments[0]).SelectMany(x => CalbedorBoardHelpers.ConvertInt16ToBytes((ushort)x)).ToArray();
     }
 }

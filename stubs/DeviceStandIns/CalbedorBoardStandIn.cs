@@ -5,6 +5,7 @@
 using System.Buffers.Binary;
 using System.Text;
 using ObveZa.NorveLin.Calbedor.CommandSet;
+using ObveZa.NorveLin.Calbedor.Helpers;
 using ObveZa.SerialDeviceModels.Helpers;
 
 namespace DeviceStandIns;
@@ -14,6 +15,13 @@ namespace DeviceStandIns;
 /// </summary>
 public class CalbedorBoardStandIn(int address) : II2CDevice
 {
+    private static readonly Dictionary<byte, byte> StringSetters = new()
+    {
+        [CalbedorCommand.SetPartNumber] = CalbedorCommand.GetPartNumber,
+        [CalbedorCommand.SetSerialNumber] = CalbedorCommand.GetSerialNumber,
+        [CalbedorCommand.SetRevision] = CalbedorCommand.GetRevision,
+    };
+
     private byte[] _reply = [];
 
     public int Address { get; private set; } = address;
@@ -70,9 +78,7 @@ public class CalbedorBoardStandIn(int address) : II2CDevice
                 return Encoding.ASCII.GetBytes(Strings.GetValueOrDefault(command, "--"));
             case var _ when Strings.TryGetValue(command, out var text):
                 return [(byte)(text.Length + 2), .. Encoding.ASCII.GetBytes(text), 0];
-            case CalbedorCommand.SetPartNumber or CalbedorCommand.SetSerialNumber or CalbedorCommand.SetRevision:
-                var getter = command == CalbedorCommand.SetPartNumber ? CalbedorCommand.GetPartNumber
-                    : command == CalbedorCommand.SetSerialNumber ? CalbedorCommand.GetSerialNumber : CalbedorCommand.GetRevision;
+            case var _ when StringSetters.TryGetValue(command, out var getter):
                 Strings[getter] = Encoding.ASCII.GetString(arguments[1..^1]);
                 return [];
             case CalbedorCommand.GetManufactureDate:
@@ -97,7 +103,7 @@ public class CalbedorBoardStandIn(int address) : II2CDevice
                     status = CalbedorStatusByte.ParameterUnknown;
                     return [];
                 }
-                return Int32(value);
+                return CalbedorBoardHelpers.ConvertIntToBytes(value);
             case CalbedorCommand.SetParameter or CalbedorCommand.SetDeviceParameter when arguments.Length == 5:
                 (command == CalbedorCommand.SetParameter ? Parameters : DeviceParameters)[arguments[0]] =
                     BinaryPrimitives.ReadInt32BigEndian(arguments.AsSpan(1));
@@ -112,18 +118,11 @@ public class CalbedorBoardStandIn(int address) : II2CDevice
                 AnalogOutputs[arguments[0]] = BinaryPrimitives.ReadUInt16BigEndian(arguments.AsSpan(1));
                 return [];
             case CalbedorCommand.GetADCChannelValue when arguments.Length == 1 && arguments[0] <= 4:
-                return [(byte)(AdcCounts[arguments[0]] >> 8), (byte)AdcCounts[arguments[0]]];
+                return CalbedorBoardHelpers.ConvertInt16ToBytes((ushort)AdcCounts[arguments[0]]);
             default:
                 status = CalbedorStatusByte.BadCommand;
                 return [];
         }
-    }
-
-    protected static byte[] Int32(int value)
-    {
-        var bytes = new byte[4];
-        BinaryPrimitives.WriteInt32BigEndian(bytes, value);
-        return bytes;
     }
 
     private static byte[] Reply(CalbedorStatusByte status, byte[]? data = null)
@@ -144,15 +143,8 @@ public class CalbedorUartStandIn(string portPath) : PseudoTerminal(portPath)
 
     protected override byte[] Answer(List<byte> input)
     {
-        var end = input.IndexOf((byte)'\r');
-        if (end < 0)
-        {
-            return [];
-        }
-
-        var request = input.GetRange(0, end).ToArray();
-        input.RemoveRange(0, end + 1);
-        var board = Boards.FirstOrDefault(x => request.Length > 0 && x.Address == request[0] - 128);
+        var request = TakeLine(input, (byte)'\r');
+        var board = Boards.FirstOrDefault(x => request is { Length: > 0 } && x.Address == request[0] - 128);
         if (board is null)
         {
             return [];
@@ -160,7 +152,7 @@ public class CalbedorUartStandIn(string portPath) : PseudoTerminal(portPath)
 
         try
         {
-            var reply = board.Handle(Convert.FromHexString(Encoding.Latin1.GetString(request, 1, request.Length - 1)));
+            var reply = board.Handle(Convert.FromHexString(request![1..]));
             return Encoding.Latin1.GetBytes("*" + Convert.ToHexString(reply) + "\r");
         }
         catch (FormatException)

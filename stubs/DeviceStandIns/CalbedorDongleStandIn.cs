@@ -36,15 +36,8 @@ public class CalbedorDongleStandIn(string portPath) : PseudoTerminal(portPath)
 
     protected override byte[] Answer(List<byte> input)
     {
-        var end = input.IndexOf((byte)'\r');
-        if (end < 0)
-        {
-            return [];
-        }
-
-        var command = Encoding.Latin1.GetString(input.GetRange(0, end).ToArray());
-        input.RemoveRange(0, end + 1);
-        return Encoding.Latin1.GetBytes(Execute(command));
+        var command = TakeLine(input, (byte)'\r');
+        return command is null ? [] : Encoding.Latin1.GetBytes(Execute(command));
     }
 
     private string Execute(string command)

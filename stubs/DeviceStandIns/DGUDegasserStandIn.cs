@@ -5,6 +5,7 @@
 // or function gets a Modbus exception reply; a request with a bad CRC gets no answer.
 using System.Buffers.Binary;
 using System.Text;
+using ObveZa.NorveLin.Calbedor.Helpers;
 using ObveZa.NorveLin.DGUDegassers.Helpers;
 using ObveZa.NorveLin.DGUDegassers.Models;
 
@@ -77,7 +78,7 @@ public class DGUDegasserStandIn : PseudoTerminal
                 return request;
             case ModbusFunction.ReadInputRegisters when field == 0 && value <= 5:
                 int[] parameters = [(int)State(), Vacuum / 4, Word(EEPROMField.VacuumSetpoint), Vacuum, MotorSpeed()];
-                return Frame([(byte)function, (byte)(2 * value), .. parameters.Take(value).SelectMany(x => new[] { (byte)(x >> 8), (byte)x })]);
+                return Frame([(byte)function, (byte)(2 * value), .. parameters.Take(value).SelectMany(x => CalbedorBoardHelpers.ConvertInt16ToBytes((ushort)x))]);
             default:
                 return Frame([(byte)(request[1] | 0x80), 0x02]);
         }

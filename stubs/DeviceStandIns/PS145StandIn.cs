@@ -1,6 +1,7 @@
 // Stand-in for a PS145 pressure sensor (hardware not available here): a CALBEDOR board on the dongle stand-in's
 // I2C bus that also answers GetPressure with a 4-byte big-endian integer in thousandths of its pressure units.
 using ObveZa.NorveLin.Calbedor.CommandSet;
+using ObveZa.NorveLin.Calbedor.Helpers;
 using ObveZa.PressureMeterDevices.PS145.Models;
 
 namespace DeviceStandIns;
@@ -30,6 +31,6 @@ public class PS145StandIn : CalbedorBoardStandIn
         }
 
         status = CalbedorStatusByte.Completed;
-        return Int32((int)Math.Round(Pressure * 1000));
+        return CalbedorBoardHelpers.ConvertIntToBytes((int)Math.Round(Pressure * 1000));
     }
 }

@@ -52,6 +52,23 @@ public abstract class PseudoTerminal : IDisposable
     /// </summary>
     protected abstract byte[] Answer(List<byte> input);
 
+    /// <summary>
+    /// Removes the first line ended by <paramref name="terminator"/> from <paramref name="input"/> and returns it
+    /// without the terminator, or null while no whole line has arrived.
+    /// </summary>
+    protected static string? TakeLine(List<byte> input, byte terminator)
+    {
+        var end = input.IndexOf(terminator);
+        if (end < 0)
+        {
+            return null;
+        }
+
+        var line = System.Text.Encoding.Latin1.GetString(input.GetRange(0, end).ToArray());
+        input.RemoveRange(0, end + 1);
+        return line;
+    }
+
     private void Run()
     {
         var buffer = new byte[4096];

@@ -84,17 +84,9 @@ public class RheoLinkUartStandIn(string portPath, RheoLinkValveStandIn valve) : 
 
     protected override byte[] Answer(List<byte> input)
     {
-        var end = input.IndexOf((byte)'\r');
-        if (end < 1)
-        {
-            input.RemoveRange(0, end + 1);
-            return [];
-        }
-
-        var request = Encoding.Latin1.GetString(input.GetRange(0, end).ToArray());
-        input.RemoveRange(0, end + 1);
+        var request = TakeLine(input, (byte)'\r');
         byte argument = 0;
-        if (request.Length != 1 && !byte.TryParse(request.AsSpan(1), System.Globalization.NumberStyles.HexNumber, null, out argument))
+        if (string.IsNullOrEmpty(request) || request.Length != 1 && !byte.TryParse(request.AsSpan(1), System.Globalization.NumberStyles.HexNumber, null, out argument))
         {
             return [];
         }
