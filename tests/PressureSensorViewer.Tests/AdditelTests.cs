@@ -55,5 +55,8 @@ public sealed class AdditelTests : IDisposable
         Assert.True(_meter.QueryOk(instruction).Failure);
         Assert.True(AdditelCommunicationHelpers.GetPressureFromSampleData("*P 1.0").Failure);
         Assert.True(AdditelCommunicationHelpers.GetPressureFromSampleData("*P 1.0 FURLONG").Failure);
+        var absent = new AdditelPressureMeter("Absent", _standIn.PortPath, 2);
+        Assert.IsType<TimeoutException>(absent.Connect().Exception);
+        absent.Close();
     }
 }

@@ -63,6 +63,9 @@ public sealed class CalbedorBoardTests : IDisposable
         Assert.Equal(0x30, board.DeviceAddress.Address);
         Assert.True(board.GetSerialNumber().Success);
         Assert.True(board.SetDeviceAddress(124, 4, 123).Failure);
+        Assert.True(board.SetDeviceAddress(2, 1, 127).Success);
+        Assert.Equal(2, _board.Address);
+        Assert.True(board.GetSerialNumber().Success);
     }
 
     [Fact]

@@ -49,6 +49,7 @@ namespace ObveZa.PressureMeterDevices.Additel
 
             _serialPort.NewLine = LineTerminator;
             _serialPort.StopBits = DefaultStopBits;
+            _serialPort.ReadTimeout = (int)ReadTimeout.TotalMilliseconds;
         }
 
         public AdditelPressureMeter(string deviceName, SerialPort serialPort, DeviceAddress deviceAddress,
@@ -77,6 +78,7 @@ namespace ObveZa.PressureMeterDevices.Additel
             DeviceAddress = deviceAddress;
             _serialPort = SerialPortHelpers.CreateSerialPort(deviceConfig, DefaultBaudRate);
             _serialPort.NewLine = deviceConfig.SerialNewLine ?? LineTerminator;
+            _serialPort.ReadTimeout = (int)ReadTimeout.TotalMilliseconds;
             SamplesPerSecond = deviceConfig.SamplesPerSecond ?? DefaultSamplesPerSecond;
 
             if (deviceConfig.PressureUnits is null)

@@ -640,10 +640,10 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     /// </summary>
     public virtual Result SetDeviceAddress(byte deviceAddress, int minDeviceAddress = MinDeviceAddress, int maxDeviceAddress = MaxDeviceAddress)
     {
-        if ((deviceAddress < MinDeviceAddress) || (deviceAddress > MaxDeviceAddress))
+        if ((deviceAddress < minDeviceAddress) || (deviceAddress > maxDeviceAddress))
         {
             string result = _loggerHeader + $"Failed to set device address, new address not " +
-                $"within {MinDeviceAddress}-{MaxDeviceAddress} range.";
+                $"within {minDeviceAddress}-{maxDeviceAddress} range.";
             Exception ex = new(result);
             _logger.Error(ex);
             return new Result(ex);
