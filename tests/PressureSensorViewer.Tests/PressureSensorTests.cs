@@ -31,7 +31,7 @@ public sealed class PressureSensorTests : IDisposable
         var sensor = new PS200PressureSensor("Sensor 1", _dongle, 0x28);
         Assert.True(sensor.Connect().Success);
         Assert.Equal("200001", sensor.SerialNumber);
-        Assert.Equal(_ps200.Pressure, sensor.GetPressure().Data.InMillibar(), 0);
+        Assert.Equal(_ps200.Pressure, sensor.GetPressure().Data.InMillibar(), 0.1);
         Assert.Equal(PressureUnits.mbar, sensor.GetPressure().Data.Units);
         Assert.Equal("200001", sensor.GetSerialNumber().Data);
         Assert.Equal("F00003E03P0321", sensor.GetInternalSerialNumber().Data);
@@ -44,7 +44,7 @@ public sealed class PressureSensorTests : IDisposable
         var sensor = new PS145PressureSensor("Sensor 2", _dongle, 0x29);
         Assert.True(sensor.Connect().Success);
         Assert.Equal("PS145-0001", sensor.SerialNumber);
-        Assert.Equal(_ps145.Pressure, sensor.GetPressure().Data.InMillibar(), 0);
+        Assert.Equal(_ps145.Pressure, sensor.GetPressure().Data.InMillibar(), 0.1);
         Assert.Equal("PS145-0001", sensor.GetSerialNumber().Data);
         Assert.Equal("F00007E03P0042", sensor.GetInternalSerialNumber().Data);
         Assert.True(new PS145PressureSensor("Nothing", _dongle, 0x30).Connect().Failure);

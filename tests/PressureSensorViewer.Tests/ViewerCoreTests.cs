@@ -135,7 +135,7 @@ public sealed class ViewerCoreTests : IDisposable
         _collection.StartCollection();
         Assert.True(_collection.IsCollectingData);
         Assert.True(SpinWait.SpinUntil(() => sensor1.SamplePeriod > TimeSpan.Zero, 5000));
-        Assert.Equal(_ps200.Pressure, sensor1.LatestPressure.InMillibar(), 0);
+        Assert.Equal(_ps200.Pressure, sensor1.LatestPressure.InMillibar(), 1.0);
         Assert.True(double.IsNaN(sensor2.LatestPressure.Value));
 
         _standIn.Bus.Remove(_ps200);
