@@ -1,6 +1,9 @@
 // Stand-in for an Atom 5063 or 5065 degasser board (hardware not available here): a CALBEDOR board that also
-// takes the pump control (SetControl) and answers GetStatus with its process values as 16-bit integers. While
-// the pump runs its vacuum falls from ambient toward the setpoint, and its state follows the vacuum.
+// takes the pump control (SetControl), the 5065's flow rate and standby mode, saves and factory tests, answers
+// its vacuum (GetPressure) and GetStatus with its process values as 16-bit integers. While the pump runs its
+// vacuum falls from ambient toward the setpoint, and its state follows the vacuum.
+using System.Buffers.Binary;
+using ObveZa.NorveLin.Atom;
 using ObveZa.NorveLin.Calbedor.CommandSet;
 using ObveZa.NorveLin.Calbedor.Helpers;
 
@@ -16,6 +19,9 @@ public class AtomStandIn(int address, bool is5065) : CalbedorBoardStandIn(addres
 
     public TimeSpan PumpDownTime { get; set; } = TimeSpan.FromSeconds(1);
     public bool IsPumping => _pumpStarted is not null;
+    public int FlowRate { get; private set; }
+    public AtomStandbyMode Standby { get; private set; }
+    public byte[] FactoryTest { get; private set; } = [];
 
     /// <summary>The setpoint in mmHg.</summary>
     public double SetPoint => Parameters.GetValueOrDefault(CalbedorParameter.SetPoint, 500) / 10.0;
@@ -34,23 +40,37 @@ public class AtomStandIn(int address, bool is5065) : CalbedorBoardStandIn(addres
     protected override byte[] Execute(byte command, byte deviceNumber, byte[] arguments, out CalbedorStatusByte status)
     {
         status = CalbedorStatusByte.Completed;
-        if (command == CalbedorCommand.SetControl && arguments.Length == 1 && arguments[0] <= 1)
-        {
-            _pumpStarted = arguments[0] == 1 ? _pumpStarted ?? DateTime.Now : null;
-            return [];
-        }
-
-        if (command != CalbedorCommand.GetStatus || arguments.Length != 2 || arguments[0] + arguments[1] > 11)
-        {
-            return base.Execute(command, deviceNumber, arguments, out status);
-        }
-
         var vacuum = (int)Math.Round(Vacuum * 10);
+        switch (command)
+        {
+            case CalbedorCommand.SetControl when arguments.Length == 1 && arguments[0] <= 1:
+                _pumpStarted = arguments[0] == 1 ? _pumpStarted ?? DateTime.Now : null;
+                return [];
+            case CalbedorCommand.SaveParameters:
+                return [];
+            case CalbedorCommand.GetPressure:
+                return CalbedorBoardHelpers.ConvertIntToBytes(vacuum);
+            case CalbedorCommand.FactoryCommand when arguments.Length == 2:
+                FactoryTest = arguments;
+                return [];
+            case CalbedorCommand.SetFlowRate when is5065 && arguments.Length == 4:
+                FlowRate = BinaryPrimitives.ReadInt32BigEndian(arguments);
+                return [];
+            case CalbedorCommand.SetStandby when is5065 && arguments.Length == 1:
+                Standby = (AtomStandbyMode)arguments[0];
+                return [];
+        }
+
         var speed = IsPumping ? 12000 : 0;
         var atSetpoint = IsPumping && Vacuum <= SetPoint + 1;
         int state = !IsPumping ? 0 : is5065 ? (atSetpoint ? 2 : 4) : (atSetpoint ? 3 : 1);
         int[] values = is5065 ? [state, vacuum, speed, 0, 0, speed, 0, vacuum * 10, 0, 0, 0]
-            : [state, 0, 0, vacuum, speed, 0, 0, 0, 0, 0, 0];
+            : [state, 0, 0, vacuum, speed, 0, 0, 0, 0, 0, 0, vacuum];
+        if (command != CalbedorCommand.GetStatus || arguments.Length != 2 || arguments[0] + arguments[1] > values.Length)
+        {
+            return base.Execute(command, deviceNumber, arguments, out status);
+        }
+
         return values.Skip(arguments[1]).Take(arguments[0]).SelectMany(x => CalbedorBoardHelpers.ConvertInt16ToBytes((ushort)x)).ToArray();
     }
 }

@@ -11,7 +11,8 @@ using ObveZa.SerialDeviceModels.Helpers;
 namespace DeviceStandIns;
 
 /// <summary>
-/// Plays a CALBEDOR board: identity strings, parameters, address, command status, solenoids and analog signals.
+/// Plays a CALBEDOR board: identity strings, parameters, address, baud rate, command status, solenoids and analog
+/// signals.
 /// </summary>
 public class CalbedorBoardStandIn(int address) : II2CDevice
 {
@@ -21,23 +22,26 @@ public class CalbedorBoardStandIn(int address) : II2CDevice
         [CalbedorCommand.SetSerialNumber] = CalbedorCommand.GetSerialNumber,
         [CalbedorCommand.SetRevision] = CalbedorCommand.GetRevision,
     };
-
-    private byte[] _reply = [];
-
-    public int Address { get; private set; } = address;
-    public Dictionary<byte, string> Strings { get; } = new()
-    {
-        [CalbedorCommand.GetFirmware] = "FW-5000-01", [CalbedorCommand.GetFirmwareRevision] = "B2",
-        [CalbedorCommand.GetPartNumber] = "CAL-BOARD", [CalbedorCommand.GetSerialNumber] = "SN00042",
-        [CalbedorCommand.GetRevision] = "A1", [CalbedorCommand.GetPcbPN] = "PCB-77",
-    };
-    public Dictionary<byte, int> Parameters { get; } = new()
+    private static readonly Dictionary<byte, int> DefaultParameters = new()
     {
         [CalbedorParameter.AnalogPressureRange] = 100, [CalbedorParameter.AnalogPressureSensorFullScale] = 4500,
         [CalbedorParameter.AnalogPressureSensorZero] = 500, [CalbedorParameter.SolenoidSlamTime] = 100,
         [CalbedorParameter.SolenoidHoldDutyCycle] = 50, [CalbedorParameter.ADCReferenceVoltage] = 0,
         [CalbedorParameter.DACReferenceVoltage] = 0,
     };
+
+    private byte[] _reply = [];
+    private CalbedorStatusByte _commandStatus = CalbedorStatusByte.Completed;
+
+    public int Address { get; private set; } = address;
+    public Dictionary<byte, string> Strings { get; } = new()
+    {
+        [CalbedorCommand.GetVendor] = "CALB", [CalbedorCommand.GetFirmware] = "FW-5000",
+        [CalbedorCommand.GetFirmwareRevision] = "B2", [CalbedorCommand.GetPartNumber] = "CAL-BOARD",
+        [CalbedorCommand.GetSerialNumber] = "SN00042", [CalbedorCommand.GetRevision] = "A1",
+        [CalbedorCommand.GetPcbPN] = "PCB-77", [CalbedorCommand.GetPcbSN] = "PCB0042", [CalbedorCommand.GetPcbRev] = "C3",
+    };
+    public Dictionary<byte, int> Parameters { get; } = new(DefaultParameters);
     public Dictionary<byte, int> DeviceParameters { get; } = [];
     public byte[] ManufactureDate { get; private set; } = [24, 5, 17];
     public byte[] DeviceStatus { get; set; } = new byte[5];
@@ -45,6 +49,7 @@ public class CalbedorBoardStandIn(int address) : II2CDevice
     public int[] AnalogOutputs { get; } = new int[2];
     public int[] AdcCounts { get; } = new int[5];
     public int Resets { get; private set; }
+    public CalbedorBaud BaudRate { get; private set; } = CalbedorBaud.Baud115200;
 
     public void Write(byte[] data) => _reply = Handle(data);
 
@@ -65,6 +70,11 @@ public class CalbedorBoardStandIn(int address) : II2CDevice
         }
 
         var data = Execute(packet[1], packet[2], packet[3..^2], out var status);
+        if (packet[1] != CalbedorCommand.GetCommandStatus)
+        {
+            _commandStatus = status;
+        }
+
         return Reply(status, data);
     }
 
@@ -74,8 +84,9 @@ public class CalbedorBoardStandIn(int address) : II2CDevice
         status = CalbedorStatusByte.Completed;
         switch (command)
         {
-            case CalbedorCommand.GetFirmwareRevision or CalbedorCommand.GetRevision or CalbedorCommand.GetPcbRev:
-                return Encoding.ASCII.GetBytes(Strings.GetValueOrDefault(command, "--"));
+            case CalbedorCommand.GetVendor or CalbedorCommand.GetFirmwareRevision or CalbedorCommand.GetRevision
+                or CalbedorCommand.GetPcbRev:
+                return Encoding.ASCII.GetBytes(Strings[command]);
             case var _ when Strings.TryGetValue(command, out var text):
                 return [(byte)(text.Length + 2), .. Encoding.ASCII.GetBytes(text), 0];
             case var _ when StringSetters.TryGetValue(command, out var getter):
@@ -93,7 +104,16 @@ public class CalbedorBoardStandIn(int address) : II2CDevice
                 Resets++;
                 return [];
             case CalbedorCommand.GetCommandStatus:
-                return [(byte)CalbedorStatusByte.Completed];
+                return [(byte)_commandStatus];
+            case CalbedorCommand.SetBaudRate when arguments.Length == 1 && Enum.IsDefined((CalbedorBaud)arguments[0]):
+                BaudRate = (CalbedorBaud)arguments[0];
+                return [];
+            case CalbedorCommand.GetBaudRate:
+                return [(byte)BaudRate];
+            case CalbedorCommand.LoadDefaults:
+                Parameters.Clear();
+                foreach (var (parameter, initial) in DefaultParameters) Parameters[parameter] = initial;
+                return [];
             case CalbedorCommand.GetDeviceStatus:
                 return DeviceStatus;
             case CalbedorCommand.GetParameter or CalbedorCommand.GetDeviceParameter:

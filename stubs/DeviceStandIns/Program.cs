@@ -3,11 +3,17 @@ using DeviceStandIns;
 
 var devices = new Dictionary<string, Func<string, IDisposable>>
 {
-    ["dongle"] = path => new CalbedorDongleStandIn(path) { Bus = { new PS200StandIn(0x28, 200001), new PS145StandIn(0x29, "PS145-0001", 0x1234567), new CalbedorBoardStandIn(0x20) } },
+    ["dongle"] = path => new CalbedorDongleStandIn(path)
+    {
+        Bus = { new PS200StandIn(0x28, 200001), new PS145StandIn(0x29, "PS145-0001", 0x1234567), new CalbedorBoardStandIn(0x20), new RheoLinkValveStandIn(0x30, 6) },
+    },
     ["additel"] = path => new AdditelStandIn(path),
     ["valve"] = path => new RheoLinkUartStandIn(path, new RheoLinkValveStandIn(0x20, 6)),
     ["dgu"] = path => new DGUDegasserStandIn(path),
-    ["board"] = path => new CalbedorUartStandIn(path) { Boards = { new CalbedorBoardStandIn(0x20) } },
+    ["board"] = path => new CalbedorUartStandIn(path)
+    {
+        Boards = { new CalbedorBoardStandIn(0x20), new AtomStandIn(0x09, false), new AtomStandIn(0x0A, true) },
+    },
 };
 
 if (args.Length != 2 || !devices.TryGetValue(args[0], out var create))

@@ -41,12 +41,15 @@ public sealed class CalbedorBoardTests : IDisposable
         foreach (var board in new[] { overUart, overDongle })
         {
             Assert.True(board.Connect().Success);
-            Assert.Equal("FW-5000-01", board.GetFirmwarePartNumber().Data);
+            Assert.Equal("CALB", board.GetVendorName().Data);
+            Assert.Equal("FW-5000", board.GetFirmwarePartNumber().Data);
             Assert.Equal("B2", board.GetFirmwareRevision().Data);
             Assert.Equal("SN00042", board.GetSerialNumber().Data);
             Assert.Equal(new DateTime(2024, 5, 17), board.GetManufacturingDate().Data);
             Assert.True(board.SetParameter(CalbedorParameter.SolenoidSlamTime, 321).Success);
             Assert.Equal(321, board.GetParameter(CalbedorParameter.SolenoidSlamTime).Data);
+            Assert.True(board.SetBaudRate(CalbedorBaud.Baud57600).Success);
+            Assert.Equal(CalbedorBaud.Baud57600, board.GetBaudRate().Data);
         }
 
         overUart.Close();
@@ -75,6 +78,7 @@ public sealed class CalbedorBoardTests : IDisposable
         board.Connect();
         Assert.Equal("Parameter unknown.", board.GetParameter(0x01).Exception!.Message);
         Assert.Equal("Bad command.", board.Query(0xEE, 1).Exception!.Message);
+        Assert.Equal(CalbedorStatusByte.BadCommand, board.GetPreviousCommandStatus().Data);
         _board.DeviceStatus = [1, 0, 0, 0, (byte)CalbedorStatusByte.CommandFailed];
         Assert.Equal(CalbedorStatusByte.CommandFailed, board.GetStatus().Data);
         _board.DeviceStatus = [0, 0, 0, 0, 0];
@@ -167,6 +171,7 @@ public sealed class CalbedorBoardTests : IDisposable
         Assert.Equal(DegasserSystemState.PumpDown, atom.GetSystemState().Data);
         Assert.True(SpinWait.SpinUntil(() => atom.GetSystemState().Data == DegasserSystemState.VacuumOK, 3000));
         Assert.Equal(100, atom.GetActualVacuum().Data.InMillimetersOfMercury(), 0);
+        Assert.Equal(100, atom.GetVacuumPressure().Data, 0);
         Assert.Equal(1200, atom.GetActualMotorSpeed().Data, 3);
         Assert.True(atom.StopPump().Success);
         Assert.Equal(DegasserSystemState.Off, atom.GetSystemState().Data);
