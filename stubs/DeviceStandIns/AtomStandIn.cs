@@ -40,7 +40,6 @@ public class AtomStandIn(int address, bool is5065) : CalbedorBoardStandIn(addres
     protected override byte[] Execute(byte command, byte deviceNumber, byte[] arguments, out CalbedorStatusByte status)
     {
         status = CalbedorStatusByte.Completed;
-        var vacuum = (int)Math.Round(Vacuum * 10);
         switch (command)
         {
             case CalbedorCommand.SetControl when arguments.Length == 1 && arguments[0] <= 1:
@@ -49,7 +48,7 @@ public class AtomStandIn(int address, bool is5065) : CalbedorBoardStandIn(addres
             case CalbedorCommand.SaveParameters:
                 return [];
             case CalbedorCommand.GetPressure:
-                return CalbedorBoardHelpers.ConvertIntToBytes(vacuum);
+                return CalbedorBoardHelpers.ConvertIntToBytes(ScaledVacuum);
             case CalbedorCommand.FactoryCommand when arguments.Length == 2:
                 FactoryTest = arguments;
                 return [];
@@ -59,18 +58,25 @@ public class AtomStandIn(int address, bool is5065) : CalbedorBoardStandIn(addres
             case CalbedorCommand.SetStandby when is5065 && arguments.Length == 1:
                 Standby = (AtomStandbyMode)arguments[0];
                 return [];
+            case CalbedorCommand.GetStatus when arguments.Length == 2 && StatusValues() is var values
+                && arguments[0] + arguments[1] <= values.Length:
+                return values.Skip(arguments[1]).Take(arguments[0]).SelectMany(x => CalbedorBoardHelpers.ConvertInt16ToBytes((ushort)x)).ToArray();
+            default:
+                return base.Execute(command, deviceNumber, arguments, out status);
         }
+    }
 
+    /// <summary>The vacuum in tenths of mmHg, as the board reports it.</summary>
+    private int ScaledVacuum => (int)Math.Round(Vacuum * 10);
+
+    /// <summary>The process values of GetStatus, in the 5065's or the 5063's layout.</summary>
+    private int[] StatusValues()
+    {
+        var vacuum = ScaledVacuum;
         var speed = IsPumping ? 12000 : 0;
         var atSetpoint = IsPumping && Vacuum <= SetPoint + 1;
         int state = !IsPumping ? 0 : is5065 ? (atSetpoint ? 2 : 4) : (atSetpoint ? 3 : 1);
-        int[] values = is5065 ? [state, vacuum, speed, 0, 0, speed, 0, vacuum * 10, 0, 0, 0]
+        return is5065 ? [state, vacuum, speed, 0, 0, speed, 0, vacuum * 10, 0, 0, 0]
             : [state, 0, 0, vacuum, speed, 0, 0, 0, 0, 0, 0, vacuum];
-        if (command != CalbedorCommand.GetStatus || arguments.Length != 2 || arguments[0] + arguments[1] > values.Length)
-        {
-            return base.Execute(command, deviceNumber, arguments, out status);
-        }
-
-        return values.Skip(arguments[1]).Take(arguments[0]).SelectMany(x => CalbedorBoardHelpers.ConvertInt16ToBytes((ushort)x)).ToArray();
     }
 }
