@@ -42,9 +42,9 @@ public class RheoLinkValveStandIn(int address, int positions) : II2CDevice
 
     public byte[] Read(int count)
     {
-        byte[] reply = [(byte)((Address << 1) + 1), .. Enumerable.Repeat(_status, count - 2)];
+        byte[] reply = [(byte)((Address << 1) + 1), .. Enumerable.Repeat(_status, Math.Max(count - 2, 0))];
         byte[] addressed = [(byte)Address, .. reply[1..]];
-        return [.. reply, addressed.CalculateChecksum()];
+        return [.. reply.Append(addressed.CalculateChecksum()).Take(count)];
     }
 
     /// <summary>Carries out a command; on UART a status request returns the reply.</summary>
