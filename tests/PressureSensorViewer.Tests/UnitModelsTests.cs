@@ -25,6 +25,10 @@ public class UnitModelsTests
         Assert.Equal(1.5, (oneBar + new Pressure(500, PressureUnits.mbar)).Value, 6);
         var samples = new[] { new Pressure(1, PressureUnits.bar), new Pressure(3000, PressureUnits.mbar) };
         Assert.Equal(2000, samples.Average(PressureUnits.mbar).Value, 6);
+        Assert.Single(new HashSet<Pressure> { oneBar, new Pressure(1000, PressureUnits.mbar) });
+        Pressure? none = null;
+        Assert.True(none == null);
+        Assert.True(none != oneBar);
     }
 
     [Fact]
@@ -35,6 +39,9 @@ public class UnitModelsTests
         Assert.Equal(373.15, boiling.InKelvin(), 6);
         Assert.Equal(100, new Temperature(212, TemperatureUnits.Fahrenheit).InCelsius(), 6);
         Assert.True(boiling > new Temperature(200, TemperatureUnits.Fahrenheit));
+        Assert.Single(new HashSet<Temperature> { boiling, new Temperature(212, TemperatureUnits.Fahrenheit) });
+        Temperature? none = null;
+        Assert.True(none != boiling);
     }
 
     [Fact]
@@ -43,6 +50,8 @@ public class UnitModelsTests
         Assert.Equal(1500, new Voltage(1.5).InMilliVolts(), 6);
         Assert.True(new Voltage(1500, VoltageUnits.mV) == new Voltage(1.5, VoltageUnits.V));
         Assert.True(new Voltage(1, VoltageUnits.V) > new Voltage(999, VoltageUnits.mV));
+        Voltage? noVoltage = null;
+        Assert.True(noVoltage != new Voltage(1.5));
 
         var speed = new AngularSpeed(60, AngularSpeedUnits.RPM);
         Assert.Equal(1, speed.GetValueForUnits(AngularSpeedUnits.Hz), 6);
@@ -55,6 +64,9 @@ public class UnitModelsTests
     {
         FlowRate flow = 2.0004;
         Assert.True(flow == new FlowRate(2.0));
+        Assert.Single(new HashSet<FluidicRate> { flow, new FlowRate(2.0) });
+        FlowRate? noFlow = null;
+        Assert.True(noFlow != flow);
         Assert.False(new LeakRate(0.5) == new LeakRate(0.6));
         Assert.Throws<ArgumentOutOfRangeException>(() => new FlowRate(-1));
     }

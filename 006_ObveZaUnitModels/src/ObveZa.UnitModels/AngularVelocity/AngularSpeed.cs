@@ -52,15 +52,16 @@ public class AngularSpeed
 
     public override bool Equals(object? obj)
     {
-        if (this == obj) return true;
-        if (obj is null) return false;
+        if (ReferenceEquals(this, obj)) return true;
         
-        return Equals((AngularSpeed)obj);
+        return obj is AngularSpeed other && Equals(other);
     }
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Speed, Units);
+        // Equals rounds both values in either operand's units, so speeds in different units or
+        // within the compare precision are equal: no hash finer than a constant keeps the hash contract.
+        return 0;
     }
 
     public bool Equals(AngularSpeed? other, int significantDigits = DefaultCompareSignificantDigits)
@@ -73,14 +74,14 @@ public class AngularSpeed
 
     public static bool operator ==(AngularSpeed left, AngularSpeed right)
     {
-        if (left is null) return false; // necessary to allow nulls
+        if (left is null) return right is null; // necessary to allow nulls
 
         return left.Equals(right, DefaultCompareSignificantDigits);
     }
 
     public static bool operator !=(AngularSpeed left, AngularSpeed right) 
     {
-        if (left is null) return false;
+        if (left is null) return right is not null;
         return !left.Equals(right, DefaultCompareSignificantDigits);
     }
 

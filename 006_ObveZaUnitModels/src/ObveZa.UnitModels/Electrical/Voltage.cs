@@ -35,15 +35,16 @@ public class Voltage
 
     public override bool Equals(object? obj)
     {
-        if (this == obj) return true;
-        if (obj is null) return false;
+        if (ReferenceEquals(this, obj)) return true;
         
-        return Equals((Voltage)obj);
+        return obj is Voltage other && Equals(other);
     }
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Value);
+        // Equals rounds both values in either operand's units, so voltages in different units or
+        // within the compare precision are equal: no hash finer than a constant keeps the hash contract.
+        return 0;
     }
 
     public bool Equals(Voltage? other, int significantDigits = DefaultCompareSignificantDigits)
@@ -54,14 +55,14 @@ public class Voltage
         return EqualityHelpers.CheckFloatingPointEquality(Value, otherValue, significantDigits);
     }
 
-    public static bool operator==(Voltage left, Voltage right)
-        => left.Equals(right, DefaultCompareSignificantDigits);
+    public static bool operator==(Voltage? left, Voltage? right)
+        => left?.Equals(right, DefaultCompareSignificantDigits) ?? right is null;
 
-    public static bool operator !=(Voltage left, Voltage right)
-        => !left.Equals(right, DefaultCompareSignificantDigits);
+    public static bool operator !=(Voltage? left, Voltage? right)
+        => !(left == right);
 
-    public static implicit operator decimal(Voltage voltage) => (decimal)voltage.Value;
-    public static implicit operator double(Voltage voltage) => voltage.Value;
+    public static implicit operator decimal(Voltage voltage) => (decimal)voltage.InVolts();
+    public static implicit operator double(Voltage voltage) => voltage.InVolts();
     
     public static bool operator <(Voltage left, Voltage right)
     {

@@ -24,15 +24,16 @@ public abstract class FluidicRate
 
     public override bool Equals(object? obj)
     {
-        if (this == obj) return true;
-        if (obj is null) return false;
+        if (ReferenceEquals(this, obj)) return true;
         
-        return Equals((FluidicRate)obj);
+        return obj is FluidicRate other && Equals(other);
     }
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Rate);
+        // Equals rounds both rates to the compare precision, so rates that differ below it are equal:
+        // no hash finer than a constant keeps the hash contract.
+        return 0;
     }
 
     public bool Equals(FluidicRate? other, int significantDigits = DefaultCompareSignificantDigits)
@@ -41,9 +42,9 @@ public abstract class FluidicRate
         return EqualityHelpers.CheckFloatingPointEquality(Rate, other.Rate, significantDigits);
     }
 
-    public static bool operator ==(FluidicRate left, FluidicRate right) => left.Equals(right, DefaultCompareSignificantDigits);
+    public static bool operator ==(FluidicRate? left, FluidicRate? right) => left?.Equals(right, DefaultCompareSignificantDigits) ?? right is null;
 
-    public static bool operator !=(FluidicRate left, FluidicRate right) => !left.Equals(right, DefaultCompareSignificantDigits);
+    public static bool operator !=(FluidicRate? left, FluidicRate? right) => !(left == right);
     
     public static implicit operator double(FluidicRate flowRate) => flowRate.Rate;
     public static implicit operator decimal(FluidicRate flowRate) => (decimal)flowRate.Rate;

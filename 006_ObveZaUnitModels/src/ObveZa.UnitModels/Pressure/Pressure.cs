@@ -41,8 +41,9 @@ public class Pressure
 
     public override int GetHashCode()
     {
-        // Track only Value, so different unit instances (e.g. PSI vs PSI) still return the same hashcode
-        return HashCode.Combine(Value);
+        // Equals rounds both values in either operand's units, so pressures in different units or
+        // within the compare precision are equal: no hash finer than a constant keeps the hash contract.
+        return 0;
     }
 
     public bool Equals(Pressure? other, int significantDigits = DefaultCompareSignificantDigits)
@@ -52,9 +53,9 @@ public class Pressure
         return EqualityHelpers.CheckFloatingPointEquality(Value, otherValue, significantDigits);
     }
 
-    public static bool operator ==(Pressure left, Pressure right) => left.Equals(right);
+    public static bool operator ==(Pressure? left, Pressure? right) => left?.Equals(right) ?? right is null;
 
-    public static bool operator !=(Pressure left, Pressure right) => !left.Equals(right);
+    public static bool operator !=(Pressure? left, Pressure? right) => !(left == right);
 
     public static bool operator <(Pressure left, Pressure right)
     {

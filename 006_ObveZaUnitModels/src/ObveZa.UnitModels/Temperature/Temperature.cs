@@ -38,7 +38,9 @@ public class Temperature
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Value);
+        // Equals rounds both values in either operand's units, so temperatures in different units or
+        // within the compare precision are equal: no hash finer than a constant keeps the hash contract.
+        return 0;
     }
 
     public bool Equals(Temperature? other, int significantDigits = DefaultCompareSignificantDigits)
@@ -48,9 +50,9 @@ public class Temperature
         return EqualityHelpers.CheckFloatingPointEquality(Value, otherValue, significantDigits);
     }
 
-    public static bool operator ==(Temperature left, Temperature right) => left.Equals(right);
+    public static bool operator ==(Temperature? left, Temperature? right) => left?.Equals(right) ?? right is null;
 
-    public static bool operator !=(Temperature left, Temperature right) => !left.Equals(right);
+    public static bool operator !=(Temperature? left, Temperature? right) => !(left == right);
     
     public static bool operator <(Temperature left, Temperature right)
     {
