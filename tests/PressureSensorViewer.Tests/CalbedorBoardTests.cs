@@ -7,6 +7,7 @@ using ObveZa.SharedDevices.Configs;
 using ObveZa.SharedDevices.Degassers;
 using ObveZa.SharedDevices.DigitalIO;
 using ObveZa.SharedDevices.HostedDevices;
+using ObveZa.SharedDevices.Shared;
 using ObveZa.UnitModels.ElectricalModels;
 using ObveZa.UnitModels.PressureModels;
 
@@ -148,6 +149,11 @@ public sealed class CalbedorBoardTests : IDisposable
         Assert.True(valve.SetDigitalState(DigitalState.Low).Success);
         Assert.False(_board.Solenoids[4]);
         Assert.True(valve.SetDigitalState(DigitalState.Unknown).Failure);
+        Assert.True(new HostedDigitalOutput("Inverted", svm, "Valve", invertedLogic: true).SetDigitalState(DigitalState.High).Success);
+        Assert.False(_board.Solenoids[4]);
+        var devices = new DeviceCollection<SVMBoard>();
+        Assert.True(devices.AddDevice(svm).Success);
+        Assert.True(devices.AddDevice(new SVMBoard("svm", _dongleInterface)).Failure);
         Assert.Equal(1.25, new HostedAnalogInput("Sensor", svm, "Sensor").GetVoltage().Data.InVolts(), 3);
         var drive = new HostedAnalogOutput("Drive", svm, "Drive");
         Assert.True(drive.SetVoltage(new Voltage(1.25)).Success);

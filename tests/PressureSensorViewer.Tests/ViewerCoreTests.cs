@@ -139,8 +139,8 @@ public sealed class ViewerCoreTests : IDisposable
         Assert.True(double.IsNaN(sensor2.LatestPressure.Value));
 
         _standIn.Bus.Remove(_ps200);
-        Assert.True(SpinWait.SpinUntil(() => sensor1.HasCommunicationError, 5000));
-        Assert.True(double.IsNaN(sensor1.LatestPressure.Value));
+        // The error flag is raised while the pass still runs; the NaN reading is stored when the pass ends.
+        Assert.True(SpinWait.SpinUntil(() => sensor1.HasCommunicationError && double.IsNaN(sensor1.LatestPressure.Value), 5000));
         CollectUntil(() => true);
         Assert.False(_collection.IsCollectingData);
         Assert.True(_collecting.First());

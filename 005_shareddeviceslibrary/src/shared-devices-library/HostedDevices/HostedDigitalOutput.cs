@@ -54,7 +54,13 @@ public class HostedDigitalOutput : HostedHardware<IDigitalOutputDevice>
     /// <returns></returns>
     public Result SetDigitalState(DigitalState digitalState)
     {
-        var result = _hostDevice.SetDigitalOutput(SignalName, digitalState);
+        var physicalState = !InvertedLogic ? digitalState : digitalState switch
+        {
+            DigitalState.High => DigitalState.Low,
+            DigitalState.Low => DigitalState.High,
+            _ => digitalState,
+        };
+        var result = _hostDevice.SetDigitalOutput(SignalName, physicalState);
         if (result.Failure)
         {
             var portion = $"Failed to set digital output for {Name}.";

@@ -28,7 +28,11 @@ public class DeviceCollection<T> : IEnumerable<T> where T : IDevice
                 return new Result(new Exception(message));
             }
 
-            _devicesByName[deviceName] = device;
+            if (!_devicesByName.TryAdd(deviceName, device))
+            {
+                string message = $"A device named '{deviceName}' has already been added.";
+                return new Result(new Exception(message));
+            }
 
             return Result.Ok;
         }
