@@ -51,6 +51,28 @@ public sealed class DongleTests : IDisposable
     }
 
     [Fact]
+    public void Dongle_DropsALateReplyBeforeTheNextCommand()
+    {
+        _dongle.Connect();
+        _standIn.Bus.Add(new LateDevice());
+        Assert.IsType<TimeoutException>(_dongle.MasterRead(0x40, 4).Exception);
+        Thread.Sleep(600);
+        Assert.Equal("CAL-USBI2C-100", _dongle.QueryFirmwarePartNumber().Data);
+    }
+
+    /// <summary>A device that answers a read after the dongle's 500 ms timeout.</summary>
+    private sealed class LateDevice : II2CDevice
+    {
+        public int Address => 0x40;
+        public void Write(byte[] data) { }
+        public byte[] Read(int count)
+        {
+            Thread.Sleep(800);
+            return new byte[count];
+        }
+    }
+
+    [Fact]
     public void Dongle_FailsToConnectToAPortThatDoesNotExist()
     {
         var missing = new CALBEDORDongle("/tmp/ttyCALBEDOR-missing");

@@ -280,7 +280,8 @@ public class CALBEDORDongle : BaseDevice, ISerialInterface
             
             lock (SerialPort.BaseStream)
             {
-                SerialPort.BaseStream.Flush(); // This clears the send and receive buffers
+                SerialPort.BaseStream.Flush(); // This sends what is still buffered
+                SerialPort.DiscardInBuffer(); // and this drops late or extra bytes of an earlier reply
 
                 _logger.Trace("{LoggerHeader}Packet sent: {SentMessage}.", _loggerHeader, messageToSend);
                 SerialPort.Write(messageToSend);
@@ -311,7 +312,7 @@ public class CALBEDORDongle : BaseDevice, ISerialInterface
     private Result<byte[]> Receive(TimeSpan? timeout = null)
     {
         var bytesRead = new List<byte>();
-        var cancellationTokenSource = new CancellationTokenSource();
+        using var cancellationTokenSource = new CancellationTokenSource();
         var stream = SerialPort.BaseStream;
         var bytesReadCount = 0;
         var termCharFound = false;
@@ -331,7 +332,7 @@ public class CALBEDORDongle : BaseDevice, ISerialInterface
                 byte[] dataRead = new byte[dataToReadSize];
                 int bytesReadThisIteration = stream.Read(dataRead, 0, dataToReadSize);
 
-                bytesRead.AddRange(dataRead);
+                bytesRead.AddRange(dataRead.Take(bytesReadThisIteration));
                 bytesReadCount += bytesReadThisIteration;
 
                 if (dataRead.Contains((byte)CALBEDORDongleHelpers.MessageTermination))
@@ -356,6 +357,11 @@ public class CALBEDORDongle : BaseDevice, ISerialInterface
                       $"Termination char found: {termCharFound}, " +
                       $"Time taken to complete: {stopwatch.ElapsedMilliseconds}ms.";
         _logger.Trace(message);
+
+        if (!termCharFound && cancellationTokenSource.IsCancellationRequested)
+        {
+            return new Result<byte[]>(new TimeoutException($"{_loggerHeader}No whole reply within {usedTimeout.TotalMilliseconds}ms."));
+        }
 
         return bytesRead.ToArray();
     }
