@@ -1,7 +1,11 @@
 using DeviceStandIns;
 using ObveZa.NorveLin.Atom;
+using ObveZa.NorveLin.Calbedor;
+using ObveZa.NorveLin.Calbedor.Helpers;
 using ObveZa.NorveLin.Calbedor.CommandSet;
 using ObveZa.NorveLin.SVM;
+using ObveZa.SerialDeviceModels.Exceptions;
+using ObveZa.SerialDeviceModels.Helpers;
 using ObveZa.SerialDeviceModels.SerialAdapters.CALBEDOR;
 using ObveZa.SharedDevices.Configs;
 using ObveZa.SharedDevices.Degassers;
@@ -55,6 +59,16 @@ public sealed class CalbedorBoardTests : IDisposable
 
         overUart.Close();
         Assert.False(overUart.IsConnected);
+
+        // The reply to an earlier query that nobody read, as after a timeout, is dropped before the next command.
+        var uartInterface = new CALBEDORUartInterface(_uart.PortPath);
+        var lateBoard = new SVMBoard("SVM", uartInterface);
+        Assert.True(lateBoard.Connect().Success);
+        uartInterface.SerialPort.Write(CALBEDORUartInterfaceHelpers.BuildEncodedQueryPacket(0x20, new CALBEDORProtocolMessage(0x20, 38, 0).DataPacket));
+        Thread.Sleep(100);
+        Assert.Equal("FW-5000", lateBoard.GetFirmwarePartNumber().Data);
+        lateBoard.Close();
+        Assert.True(CALBEDORProtocolHelpers.ProcessResponseData([0x00, 0x10, .. new byte[] { 0x00, 0x10 }.CalculateCRC()]).Exception is ResponsePacketLengthException);
     }
 
     [Fact]
@@ -108,6 +122,8 @@ public sealed class CalbedorBoardTests : IDisposable
         Assert.True(svm.SetAnalogOutput(1, new Voltage(2.5)).Success);
         Assert.Equal(2048, _board.AnalogOutputs[1]);
         Assert.Equal(0, _board.AnalogOutputs[0]);
+        Assert.True(svm.SetAnalogOutput(0, new Voltage(5)).Success);
+        Assert.Equal(4095, _board.AnalogOutputs[0]);
 
         Assert.True(svm.SetPressureSensorRange(new Pressure(150, PressureUnits.PSI)).Success);
         Assert.Equal(150, svm.GetPressureSensorRange().Data.InPSI(), 3);

@@ -77,7 +77,7 @@ public sealed class RheoLinkValveTests : IDisposable
         using var silent = new CalbedorUartStandIn($"/tmp/ttySILENT-{Guid.NewGuid():N}");
         var unanswered = new TitanHPValveControl("Titan HP", silent.PortPath);
         unanswered.Connect();
-        Assert.Contains("missing message termination", unanswered.GetValvePosition().Exception!.Message);
+        Assert.IsType<TimeoutException>(unanswered.GetValvePosition().Exception);
         unanswered.Close();
         _dongleInterface.Connect();
         Assert.Contains("did not acknowledge", new TitanHPValveControl("Titan HP", _dongleInterface, 0x30).GetValvePosition().Exception!.Message);

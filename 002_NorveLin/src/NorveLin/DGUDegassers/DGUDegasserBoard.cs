@@ -766,7 +766,7 @@ public class DGUDegasserBoard
     private Result<byte[]> Receive(TimeSpan? timeout = default)
     {
         var readList = new List<byte>();
-        CancellationTokenSource cancellationTokenSource = new();
+        using CancellationTokenSource cancellationTokenSource = new();
         var stream = SerialPort.BaseStream;
         int bytesReceived = 0;
         var timer = new Stopwatch();
@@ -782,7 +782,7 @@ public class DGUDegasserBoard
                 int dataSize = SerialPort.BytesToRead;
                 Byte[] data = new Byte[dataSize];
                 int amountRead = stream.Read(data, 0, dataSize);
-                readList.AddRange(data);
+                readList.AddRange(data.Take(amountRead));
                 bytesReceived += amountRead;
 
                 // Give time for more bytes received

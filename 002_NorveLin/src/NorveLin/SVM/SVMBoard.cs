@@ -240,19 +240,19 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </returns>
 	public Result AssignSolenoid(string signalName, int channel)
 	{
-		Result addSignalResult = AddSignalName(signalName);
-		if (addSignalResult.Failure)
-		{
-			_logger.Error($"{_loggerHeader}Failed to assign solenoid.");
-			return addSignalResult;
-		}
-
 		if (channel < 1 || channel > 10)
 		{
 			string errorMessage = $"{_loggerHeader}Solenoid number {channel}, is not valid, cannot assign solenoid.";
 			Exception exception = new ArgumentException(errorMessage);
 			_logger.Error(exception);
 			return new Result(exception);
+		}
+
+		Result addSignalResult = AddSignalName(signalName);
+		if (addSignalResult.Failure)
+		{
+			_logger.Error($"{_loggerHeader}Failed to assign solenoid.");
+			return addSignalResult;
 		}
 
 		_solenoidChannelMap[signalName] = (byte)channel;
@@ -1002,7 +1002,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 			return new Result(exception);
 		}
 
-		if (_signalNames.Contains(signalName))
+		if (_signalNames.Contains(signalName, StringComparer.OrdinalIgnoreCase))
 		{
 			string errorMessage = $"{_loggerHeader}Signal already exists, cannot add '{signalName}'.";
 			Exception exception = new ArgumentException(errorMessage);

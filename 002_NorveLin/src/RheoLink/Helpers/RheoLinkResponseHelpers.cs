@@ -116,7 +116,7 @@ public static class RheoLinkResponseHelpers
             string failureMessage = 
                 $"Unable to get status byte, expected {ExpectedResponseLength} byte but received {length} bytes.";
             var exception = 
-                new ArgumentOutOfRangeException(failureMessage);
+                new ArgumentOutOfRangeException(nameof(decodedByteArray), failureMessage);
             return new Result<byte>(exception);
         }
         byte statusByte = decodedByteArray.Single();

@@ -44,7 +44,7 @@ namespace ObveZa.NorveLin.Calbedor.CommandSet
 
         // Valve Commands.
         public const byte ValveMove = 0x4F;
-        public const byte ValveHome = 0x4F;
+        public const byte ValveHome = 0x50;
 
         // Valve/Solenoid/Generic digital outputs commands
         public const byte ActivateSolenoidValve = 0x51;

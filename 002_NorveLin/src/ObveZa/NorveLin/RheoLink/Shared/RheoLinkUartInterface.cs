@@ -162,6 +162,7 @@ namespace ObveZa.NorveLin.RheoLink
                 lock (SerialPort.BaseStream)
                 {
                     SerialPort.BaseStream.Flush();
+                    SerialPort.DiscardInBuffer(); // drops late or extra bytes of an earlier reply
 
                     SerialPort.Write(encodedQuery);
                 }
@@ -214,7 +215,7 @@ namespace ObveZa.NorveLin.RheoLink
         private Result<byte[]> Receive(TimeSpan? timeout = null)
         {
             var dataBytes = new List<byte>();
-            var cancellationTokenSource = new CancellationTokenSource();
+            using var cancellationTokenSource = new CancellationTokenSource();
             var serialStream = SerialPort.BaseStream;
             var numberOfBytesReceived = 0;
             bool endFound = false;
@@ -235,7 +236,7 @@ namespace ObveZa.NorveLin.RheoLink
 
                         var bytesRead = serialStream.Read(buffer, 0, bytesToRead);
 
-                        dataBytes.AddRange(buffer);
+                        dataBytes.AddRange(buffer.Take(bytesRead));
                         numberOfBytesReceived += bytesRead;
 
                         if (buffer.Contains((byte)13))
@@ -263,6 +264,11 @@ namespace ObveZa.NorveLin.RheoLink
                              $"Termination char found: {endFound}, " +
                              $"Time taken to complete: {timer.ElapsedMilliseconds}ms.";
             _logger.Trace(logMessage);
+
+            if (!endFound)
+            {
+                return new Result<byte[]>(new TimeoutException($"{_loggerHeader}No whole reply within {currentTimeout.TotalMilliseconds}ms."));
+            }
 
             return dataBytes.ToArray();
         }

@@ -260,8 +260,9 @@ public class CALBEDORUartInterface : BaseDevice, ISerialInterface
             byte[] responseBytes;
             lock (SerialPort.BaseStream)
             {
-                // Flush the stream to clear the buffer.
+                // Flush the stream to send what is buffered, and drop late or extra bytes of an earlier reply.
                 SerialPort.BaseStream.Flush();
+                SerialPort.DiscardInBuffer();
 
                 // Write the command.
                 SerialPort.Write(encodedCommand);
@@ -306,7 +307,7 @@ public class CALBEDORUartInterface : BaseDevice, ISerialInterface
         var responseBytes = new List<byte>();
 
         // Setup a token.
-        var token = new CancellationTokenSource();
+        using var token = new CancellationTokenSource();
 
         // Setup serial port.
         var stream = SerialPort.BaseStream;
@@ -335,7 +336,7 @@ public class CALBEDORUartInterface : BaseDevice, ISerialInterface
                 var numReadBytes = stream.Read(bytesBuffer, 0, bytesToRead);
 
                 // Store results.
-                responseBytes.AddRange(bytesBuffer);
+                responseBytes.AddRange(bytesBuffer.Take(numReadBytes));
                 bytesRead += numReadBytes;
 
                 // If the buffer contains the termination byte, we're done.

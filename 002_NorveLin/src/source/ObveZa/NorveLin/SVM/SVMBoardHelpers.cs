@@ -38,7 +38,8 @@ public static class SVMBoardHelpers
         }
 
         double referenceInVolts = referenceLevel.Voltage.InVolts();
-        var value = (ushort)(ADCRange / referenceInVolts * (double)outputVoltage);
+        // The reference voltage itself takes the largest 12-bit code.
+        var value = (ushort)Math.Min(ADCRange - 1, ADCRange / referenceInVolts * (double)outputVoltage);
         return value;
     }
 

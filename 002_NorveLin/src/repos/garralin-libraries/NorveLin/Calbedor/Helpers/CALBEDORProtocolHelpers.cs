@@ -162,6 +162,14 @@ public static class CALBEDORProtocolHelpers
 
         // Check if there is any bytes to return.
         var dataBytesLength = packetLength - 4; // LEN byte + CRC_MSB + CRC_LSB + STATUS.
+        if (dataBytesLength < 0 || ResponseHeaderLength + dataBytesLength > responsePacket.Length)
+        {
+            var exceptionMessage = $"Response length byte of {responsePacket[ResponseLengthOffset]} does not fit a response of {responsePacket.Length} bytes.";
+            var exception = new ResponsePacketLengthException(exceptionMessage);
+
+            return new Result<byte[]>(exception);
+        }
+
         var dataBytes = new byte[dataBytesLength];
         Array.Copy(responsePacket, 2, dataBytes, 0, dataBytesLength);
 

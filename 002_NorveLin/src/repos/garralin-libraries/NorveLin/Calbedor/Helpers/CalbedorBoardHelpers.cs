@@ -120,6 +120,12 @@ public static class CalbedorBoardHelpers
         int month = dateArray[1];
         int day = dateArray[2];
 
+        if (month is < 1 or > 12 || day < 1 || day > DateTime.DaysInMonth(year, month))
+        {
+            Exception ex = new Exception($"Parameter Error: Invalid date {year}-{month}-{day}");
+            return new Result<DateTime>(ex);
+        }
+
         return (new DateTime(year, month, day));
     }
 }
