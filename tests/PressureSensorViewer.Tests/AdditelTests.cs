@@ -1,3 +1,4 @@
+using System.Globalization;
 using DeviceStandIns;
 using ObveZa.PressureMeterDevices.Additel;
 using ObveZa.PressureMeterDevices.Additel.Helpers;
@@ -44,17 +45,37 @@ public sealed class AdditelTests : IDisposable
         Assert.InRange(_meter.LatestPressure.Value, _standIn.Pressure.InMillibar() - 20, _standIn.Pressure.InMillibar() + 20);
         Assert.True(_meter.StopDataCollection().Success);
         Assert.False(_standIn.IsStreaming);
+
+        // Stopping while readings still stream in fast.
+        Assert.True(_meter.SetMeasurementRate(1000).Success);
+        for (var i = 0; i < 10; i++)
+        {
+            Assert.True(_meter.StartDataCollection().Success);
+            Thread.Sleep(20);
+            Assert.True(_meter.StopDataCollection().Success);
+        }
     }
 
     [Fact]
     public void Meter_RefusesAnErrorReplyAndUnsupportedUnits()
     {
         _meter.Connect();
-        Assert.True(_meter.SetPressureUnits(PressureUnits.kPa).Failure);
+        Assert.True(_meter.SetPressureUnits(PressureUnits.kPa).Success);
+        Assert.True(_meter.SetPressureUnits(PressureUnits.atm).Failure);
         var instruction = AdditelCommunicationHelpers.CreateSetSampleRateInstruction(1, 0);
         Assert.True(_meter.QueryOk(instruction).Failure);
         Assert.True(AdditelCommunicationHelpers.GetPressureFromSampleData("*P 1.0").Failure);
         Assert.True(AdditelCommunicationHelpers.GetPressureFromSampleData("*P 1.0 FURLONG").Failure);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(1.5, AdditelCommunicationHelpers.GetPressureFromSampleData("*P 1.5 BAR").Data.Value);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         var absent = new AdditelPressureMeter("Absent", _standIn.PortPath, 2);
         Assert.IsType<TimeoutException>(absent.Connect().Exception);
         absent.Close();

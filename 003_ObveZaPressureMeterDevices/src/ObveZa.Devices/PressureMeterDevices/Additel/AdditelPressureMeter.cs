@@ -224,7 +224,12 @@ namespace ObveZa.PressureMeterDevices.Additel
 
             try
             {
-                dataString = _serialPort.ReadLine();
+                lock (_serialPort)
+                {
+                    // Once collection stops, the lines left belong to the stop command's reply.
+                    if (!_isCollecting) return;
+                    dataString = _serialPort.ReadLine();
+                }
             }
             catch (Exception ex)
             {
@@ -296,7 +301,12 @@ namespace ObveZa.PressureMeterDevices.Additel
                 {
                     _logger.Debug($"Message sent: " + commandString);
                     _serialPort.Write(commandString);
-                    response = _serialPort.ReadLine();
+                    // Readings streamed before the device took the command are not its reply.
+                    do
+                    {
+                        response = _serialPort.ReadLine();
+                    }
+                    while (AdditelCommunicationHelpers.GetPressureFromSampleData(response).Success);
                 }
 
                 return response;
@@ -393,7 +403,7 @@ namespace ObveZa.PressureMeterDevices.Additel
             if (string.IsNullOrWhiteSpace(name))
             {
                 string failMessage = "AdditelPressureMeter requires a valid name in order to be used.";
-                throw new ArgumentNullException(failMessage);
+                throw new ArgumentNullException(nameof(name), failMessage);
             }
 
             this.Name = name;

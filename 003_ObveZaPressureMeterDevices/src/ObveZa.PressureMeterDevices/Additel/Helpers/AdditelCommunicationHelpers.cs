@@ -1,3 +1,4 @@
+using System.Globalization;
 using ObveZa.PressureMeterDevices.Additel.Instructions;
 using ObveZa.SerialDeviceModels.Shared;
 using ObveZa.UnitModels;
@@ -153,7 +154,7 @@ public static class AdditelCommunicationHelpers
             return new Result<Pressure>(new ArgumentException(error, nameof(sampleString)));
         }
 
-        bool valueWasParsed = double.TryParse(dataFields[DataValueIndex], out double pressureValue);
+        bool valueWasParsed = double.TryParse(dataFields[DataValueIndex], CultureInfo.InvariantCulture, out double pressureValue);
         if (!valueWasParsed)
         {
             string error = $"Failed to parse pressure value from '{sampleString}'";
@@ -228,8 +229,8 @@ public static class AdditelCommunicationHelpers
         string[] values = rateString.Split(Separator);
         string valueString = values[valuesIndex];
         string samplesString = values[samplesPerSecondIndex];
-        bool parsedValue = double.TryParse(valueString, out double valuesPerSecond);
-        bool parsedSamples = double.TryParse(samplesString, out double samplesPerSecond);
+        bool parsedValue = double.TryParse(valueString, CultureInfo.InvariantCulture, out double valuesPerSecond);
+        bool parsedSamples = double.TryParse(samplesString, CultureInfo.InvariantCulture, out double samplesPerSecond);
         if (!parsedValue || !parsedSamples)
         {
             string error = "Failed to parse measurement rate.";

@@ -25,6 +25,7 @@ public static class AdditelUnitHelpers
         { PressureUnits.inH2O, InchesWater },
         { PressureUnits.inHg, InchesMercury },
         { PressureUnits.mmHg, MillimetersMercury },
+        { PressureUnits.kPa, KiloPascals },
         { PressureUnits.MPa, MegaPascals },
     };
 
