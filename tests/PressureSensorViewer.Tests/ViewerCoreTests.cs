@@ -160,6 +160,17 @@ public sealed class ViewerCoreTests : IDisposable
         Assert.InRange(sensor1.SamplePeriod.TotalMilliseconds, 140, 1000);
         _collection.DataCollectionLoopDelay = TimeSpan.FromMilliseconds(-5);
         Assert.Equal(TimeSpan.Zero, _collection.DataCollectionLoopDelay);
+
+        // The sensors change under a pass, as in a rescan: the pass ends, and collection can start again.
+        _collection.StartCollection();
+        Assert.True(SpinWait.SpinUntil(() =>
+        {
+            _deviceManager.AllPressureSensors["Sensor 3"] = sensor1;
+            _deviceManager.AllPressureSensors.Remove("Sensor 3");
+            return !_collection.IsCollectingData;
+        }, 5000));
+        _collection.StartCollection();
+        Assert.True(_collection.IsCollectingData);
     }
 
     [Fact]
@@ -185,6 +196,14 @@ public sealed class ViewerCoreTests : IDisposable
         Assert.Equal("NaN", row[1]);
         Assert.Equal(_ps145.Pressure / 1000, double.Parse(row[2]), 1);
         Assert.True(_traceFileWriter.StartFileTrace("/nonexistent/folder/trace.csv", ["Sensor 1"]).Failure);
+
+        // A pass without a value for one sensor leaves its field empty.
+        Assert.True(_traceFileWriter.StartFileTrace(path, ["Sensor 1", "Sensor 2"]).Success);
+        await _traceFileWriter.SaveSamplesToTraceFileAsync(TimeSpan.FromSeconds(1), new() { ["Sensor 2"] = new Pressure(2, PressureUnits.bar) });
+        row = File.ReadAllLines(path)[3].Split(',');
+        File.Delete(path);
+        Assert.Equal("", row[1]);
+        Assert.Equal(2, double.Parse(row[2]));
     }
 
     [Fact]

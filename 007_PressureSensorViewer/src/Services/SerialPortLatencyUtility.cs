@@ -47,7 +47,7 @@ public class SerialPortLatencyUtility
             return errors;
         }
 
-        var rootKey = rootKeyResult.Data;
+        using var rootKey = rootKeyResult.Data;
         SerialPortRegistryData.Clear();
 
         // check if asAdmin

@@ -139,6 +139,10 @@ public class TraceFileWriter
                 var dataString = pressureRounded.ToString(CSVPressureDataFormat, CSVFileCultureInfo);
                 fields.Add(dataString);
             }
+            else
+            {
+                fields.Add(string.Empty); // keeps the later values under their own sensors
+            }
         }
 
         try

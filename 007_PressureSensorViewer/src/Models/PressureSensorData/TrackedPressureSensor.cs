@@ -42,7 +42,7 @@ public class TrackedPressureSensor
     /// the use's requirements.
     /// </summary>
     public Pressure LatestPressure { get; set; } = NaNPressure;
-    public DeviceAddress I2CAddress { get; }
+    public DeviceAddress I2CAddress { get; private set; }
 
     /// <summary>
     /// If the user has chosen to display the latest pressure reading from this sensor on the Session tab's plot.
@@ -98,6 +98,7 @@ public class TrackedPressureSensor
             return changeResult;
         }
 
+        this.I2CAddress = i2cAddress;
         return Result.Ok;
     }
 

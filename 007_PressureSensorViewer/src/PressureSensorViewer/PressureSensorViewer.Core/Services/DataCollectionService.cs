@@ -99,7 +99,12 @@ public class DataCollectionService
 
     public void StartCollection()
     {
-        _ = CollectDataAsync();
+        // An error that ends the loop is logged, and collection can be started again.
+        _ = CollectDataAsync().ContinueWith(task =>
+        {
+            _logger.Error(task.Exception, "Data collection stopped after an error.");
+            IsCollectingData = false;
+        }, TaskContinuationOptions.OnlyOnFaulted);
     }
 
     public void StopCollection()
