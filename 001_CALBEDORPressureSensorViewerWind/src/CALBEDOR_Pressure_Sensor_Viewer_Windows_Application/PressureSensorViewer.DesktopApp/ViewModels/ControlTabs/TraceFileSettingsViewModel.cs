@@ -158,7 +158,7 @@ public class TraceFileSettingsViewModel : MvxViewModel
     private void OnSetDataFolder()
     {
 
-        var dialog = new System.Windows.Forms.FolderBrowserDialog
+        using var dialog = new System.Windows.Forms.FolderBrowserDialog
         {
             InitialDirectory = TraceDataFolder,
         };
