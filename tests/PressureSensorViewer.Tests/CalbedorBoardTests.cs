@@ -64,7 +64,7 @@ public sealed class CalbedorBoardTests : IDisposable
         var uartInterface = new CALBEDORUartInterface(_uart.PortPath);
         var lateBoard = new SVMBoard("SVM", uartInterface);
         Assert.True(lateBoard.Connect().Success);
-        uartInterface.SerialPort.Write(CALBEDORUartInterfaceHelpers.BuildEncodedQueryPacket(0x20, new CALBEDORProtocolMessage(0x20, 38, 0).DataPacket));
+        uartInterface.SerialPort.Write(CALBEDORUartInterfaceHelpers.BuildEncodedQueryPacket(0x20, new CALBEDORProtocolMessage(0x20, CalbedorCommand.GetSerialNumber, 0).DataPacket));
         Thread.Sleep(100);
         Assert.Equal("FW-5000", lateBoard.GetFirmwarePartNumber().Data);
         lateBoard.Close();
