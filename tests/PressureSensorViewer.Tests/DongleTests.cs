@@ -55,19 +55,19 @@ public sealed class DongleTests : IDisposable
     {
         _dongle.Connect();
         _standIn.Bus.Add(new LateDevice());
-        Assert.IsType<TimeoutException>(_dongle.MasterRead(0x40, 4).Exception);
-        Thread.Sleep(600);
+        Assert.IsType<TimeoutException>(_dongle.MasterRead(0x40, 4, TimeSpan.FromMilliseconds(100)).Exception);
+        Thread.Sleep(1100);
         Assert.Equal("CAL-USBI2C-100", _dongle.QueryFirmwarePartNumber().Data);
     }
 
-    /// <summary>A device that answers a read after the dongle's 500 ms timeout.</summary>
+    /// <summary>A device that answers a read long after the 100 ms timeout the test gives.</summary>
     private sealed class LateDevice : II2CDevice
     {
         public int Address => 0x40;
         public void Write(byte[] data) { }
         public byte[] Read(int count)
         {
-            Thread.Sleep(800);
+            Thread.Sleep(1000);
             return new byte[count];
         }
     }
