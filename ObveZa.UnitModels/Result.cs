@@ -40,18 +40,18 @@ public class Result
 public class Result<T> : Result
 {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private readonly T d;
-    public T Data => d;
+    private readonly T _data;
+    public T Data => _data;
 
     public Result(T data)
     {
-        d = data;
+        _data = data;
     }
 
     public Result(Exception exception)
         : base(exception)
     {
-        d = default;
+        _data = default;
     }
 
     public static implicit operator Result<T>(T data) => new (data);
