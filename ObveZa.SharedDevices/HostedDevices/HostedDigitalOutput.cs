@@ -54,17 +54,12 @@ public class HostedDigitalOutput : HostedHardware<IDigitalOutputDevice>
     /// <returns></returns>
     public Result SetDigitalState(DigitalState digitalState)
     {
-        var physicalState = !InvertedLogic ? digitalState : digitalState switch
-        {
-            DigitalState.High => DigitalState.Low,
-            DigitalState.Low => DigitalState.High,
-            _ => digitalState,
-        };
+        var physicalState = DigitalStateHelpers.GetDigitalStateForPolarity(digitalState, InvertedLogic);
         var result = _hostDevice.SetDigitalOutput(SignalName, physicalState);
         if (result.Failure)
         {
-            var portion = $"Failed to set digital output for {Name}.";
-            _logger.Error(result.Exception, portion);
+            var message = $"Failed to set digital output for {Name}.";
+            _logger.Error(result.Exception, message);
             DigitalState = DigitalState.Unknown;
             Status = ErrorStatus;
             return result;
