@@ -62,7 +62,7 @@ public class AnalogSignal : IAnalogSignal, ICalibratable
     /// <param name="maxVoltage">The maximum voltage allowed for monitoring or output.</param>
     /// <param name="calibratedOffset">Calibrated current offset, default is 0.</param>
     /// <param name="calibratedSlope">Calibrated slope, default is 1.</param>
-    public AnalogSignal(string signalName, int channel = 0, Voltage? minVoltage = null, Voltage? maxVoltage = null,
+    public AnalogSignal(string signalName, int channel = DefaultChannel, Voltage? minVoltage = null, Voltage? maxVoltage = null,
         double? calibratedOffset = null, double? calibratedSlope = null)
     {
         SignalName = signalName;

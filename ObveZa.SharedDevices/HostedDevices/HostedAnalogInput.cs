@@ -42,8 +42,8 @@ public class HostedAnalogInput : HostedHardware<IAnalogInputDevice>
         var result = _hostDevice.GetAnalogInput(SignalName);
         if (result.Failure)
         {
-            var portion = $"Failed to get analog voltage for {Name}.";
-            _logger.Error(result.Exception, portion);
+            var message = $"Failed to get analog voltage for {Name}.";
+            _logger.Error(result.Exception, message);
             Status = ErrorStatus;
             return result;
         }

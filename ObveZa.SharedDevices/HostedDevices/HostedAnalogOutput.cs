@@ -46,8 +46,8 @@ public class HostedAnalogOutput : HostedHardware<IAnalogOutputDevice>
         var result = _hostDevice.SetAnalogOutput(SignalName, voltage);
         if (result.Failure)
         {
-            var portion = $"Failed to set analog voltage for {Name}.";
-            _logger.Error(result.Exception, portion);
+            var message = $"Failed to set analog voltage for {Name}.";
+            _logger.Error(result.Exception, message);
             Status = ErrorStatus;
             VoltageSetting = null;
             return result;

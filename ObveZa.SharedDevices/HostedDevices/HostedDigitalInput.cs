@@ -41,8 +41,8 @@ public class HostedDigitalInput : HostedHardware<IDigitalInputDevice>
         var result = _hostDevice.GetDigitalInput(SignalName);
         if (result.Failure)
         {
-            var portion = $"Failed to get current digital state for {Name}.";
-            _logger.Error(result.Exception, portion);
+            var message = $"Failed to get current digital state for {Name}.";
+            _logger.Error(result.Exception, message);
             Status = ErrorStatus;
             return result;
         }
