@@ -7,15 +7,15 @@ public static class USBI2CCommand
 {
     public const char MasterWrite = 'W';
     public const char MasterRead = 'R';
-    public const char BinaryMasterWrite = (char)0x24; // '$' Ascii
-    public const char BinaryMasterRead = (char)0x3F; // '?' Ascii
+    public const char BinaryMasterWrite = '$';
+    public const char BinaryMasterRead = '?';
     public const char SetMasterClock = 'L';
     public const char EnableDelay = 'D';
     public const char SetDelay = 'T';
     public const char ReadFirmwarePartNumber = 'F';
     public const char ReadFirmwareRevision = 'V';
     public const char ReadSystemErrorCode = 'E';
-    public const char ResetSoftware = (char)0x23; // '#' Ascii
+    public const char ResetSoftware = '#';
     public const char EnableSlavePower = 'P';
     public const char BufferedWrite = 'B';
     public const char DataX = 'X';
