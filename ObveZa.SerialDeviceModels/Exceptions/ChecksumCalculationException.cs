@@ -3,7 +3,7 @@ using System;
 namespace ObveZa.SerialDeviceModels.Exceptions;
 
 /// <summary>
-/// Exception for failure of CRC calculation
+/// Exception for failure of checksum calculation
 /// </summary>
 public class ChecksumCalculationException : Exception
 {

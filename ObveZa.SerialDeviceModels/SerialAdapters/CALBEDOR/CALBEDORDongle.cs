@@ -372,7 +372,7 @@ public class CALBEDORDongle : BaseDevice, ISerialInterface
 
     public Result<string> QueryFirmwarePartNumber()
     {
-        var commandChar = 'F';
+        var commandChar = USBI2CCommand.ReadFirmwarePartNumber;
         var message = CALBEDORDongleHelpers.BuildDongleCommand(commandChar);
 
         var sendPacketResult = SendPacket(message);
@@ -402,8 +402,8 @@ public class CALBEDORDongle : BaseDevice, ISerialInterface
 
         if (stringResult.Failure)
         {
-            var message2 = _loggerHeader + $"Failed to query firmware part number.";
-            var exception = new Exception(message2, stringResult.Exception);
+            var exceptionMessage = _loggerHeader + $"Failed to query firmware part number.";
+            var exception = new Exception(exceptionMessage, stringResult.Exception);
             _logger.Error(exception);
             return new Result<string>(exception);
         }
@@ -413,7 +413,7 @@ public class CALBEDORDongle : BaseDevice, ISerialInterface
 
     public Result<string> QueryFirmwareRevision()
     {
-        var commandChar = 'V';
+        var commandChar = USBI2CCommand.ReadFirmwareRevision;
         var message = CALBEDORDongleHelpers.BuildDongleCommand(commandChar);
 
         var sendPacketResult = SendPacket(message);
@@ -443,8 +443,8 @@ public class CALBEDORDongle : BaseDevice, ISerialInterface
 
         if (stringResult.Failure)
         {
-            var message2 = _loggerHeader + $"Failed to query firmware revision.";
-            var exception = new Exception(message2, stringResult.Exception);
+            var exceptionMessage = _loggerHeader + $"Failed to query firmware revision.";
+            var exception = new Exception(exceptionMessage, stringResult.Exception);
             _logger.Error(exception);
             return new Result<string>(exception);
         }

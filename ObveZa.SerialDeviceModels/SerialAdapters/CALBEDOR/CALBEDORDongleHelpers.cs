@@ -44,7 +44,7 @@ public static class CALBEDORDongleHelpers
     {
         var stringBuilder = new StringBuilder();
 
-        var writeCommand = 'W';
+        var writeCommand = USBI2CCommand.MasterWrite;
         stringBuilder.Append(writeCommand);
 
         var writeInstructionByte = deviceAddress.SetAsWriteInstruction();
@@ -67,7 +67,7 @@ public static class CALBEDORDongleHelpers
     {
         var stringBuilder = new StringBuilder();
         
-        var readCommand = 'R';
+        var readCommand = USBI2CCommand.MasterRead;
         
         stringBuilder.Append(readCommand);
         
@@ -125,10 +125,10 @@ public static class CALBEDORDongleHelpers
         }
 
         // Response must not be a valid'S' status or '*' data packet
-        var exceptionMessage2 = "Response does not start with valid data, '*' or 'S' expected.";
-        var exception2 = new ArgumentException(exceptionMessage2, nameof(trimmedResponse));
-        _logger.Error(exception2);
-        return new Result<byte[]>(exception2);
+        var invalidStartMessage = "Response does not start with valid data, '*' or 'S' expected.";
+        var invalidStartException = new ArgumentException(invalidStartMessage, nameof(trimmedResponse));
+        _logger.Error(invalidStartException);
+        return new Result<byte[]>(invalidStartException);
     }
     
     public static Result CheckStatusResponse(string response, bool errorCodeExpected)
@@ -208,9 +208,9 @@ public static class CALBEDORDongleHelpers
             message = $"Undefined error code '{statusCode}' returned from device.";
         }
 
-        var exception2 = new Exception(message);
-        _logger.Error(exception2);
-        return new Result(exception2);
+        var errorCodeException = new Exception(message);
+        _logger.Error(errorCodeException);
+        return new Result(errorCodeException);
     }
     public static Result<byte[]> ProcessDataResponse(string response)
     {
@@ -259,13 +259,13 @@ public static class CALBEDORDongleHelpers
     {
         try
         {
-            var startChar = 1;
+            var dataStartIndex = 1;
             
             var stringResponse = DefaultEncoding.GetString(response).Trim();
 
             if (stringResponse.First() == sentCommand)
             {
-                return stringResponse.Substring(startChar);
+                return stringResponse.Substring(dataStartIndex);
             }
             
             return stringResponse;
