@@ -365,7 +365,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         /* Answer: The device status queried is returned in a byte array, bits are sent encoded per definition in
          * documentation: */
         int numBytes = 5;
-        Result<byte[]> deviceStatus = this.Query(98, numBytes);
+        Result<byte[]> deviceStatus = this.Query(CalbedorCommand.GetDeviceStatus, numBytes);
 
         if (deviceStatus.Failure)
         {
@@ -384,7 +384,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         /* Answer: The vendor name is transmitted MSB to LSB in ASCII, padded with NUL characters: */
         int numBytes = 4;
 
-        Result<string> vendorName = this.QueryString(33, numBytes);
+        Result<string> vendorName = this.QueryString(CalbedorCommand.GetVendor, numBytes);
         if (vendorName.Failure)
         {
             _logger.Error(_loggerHeader + "Failed to query vendor name.");
@@ -405,7 +405,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     {
         /* Answer: The firmware part number is transmitted in ASCII, padded with NUL characters */
         Result<string> deviceFirmwarePartNumber =
-            this.QueryString(34, requestedDataBytes);
+            this.QueryString(CalbedorCommand.GetFirmware, requestedDataBytes);
 
         if (deviceFirmwarePartNumber.Failure)
         {
@@ -425,7 +425,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
          * bytes: */
         int numBytes = 2;
 
-        Result<string> deviceFirmwareRevision = this.QueryString(35, numBytes);
+        Result<string> deviceFirmwareRevision = this.QueryString(CalbedorCommand.GetFirmwareRevision, numBytes);
 
         if (deviceFirmwareRevision.Failure)
         {
@@ -442,7 +442,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     public Result<string> GetSystemModelNumber(int requestedDataBytes = SystemStringExpectedBytes)
     {
         /* Answer: The system model number is transmitted in ASCII, padded with NUL characters */
-        Result<string> modelNumber = this.QueryString(36, requestedDataBytes);
+        Result<string> modelNumber = this.QueryString(CalbedorCommand.GetPartNumber, requestedDataBytes);
 
         if (modelNumber.Failure)
         {
@@ -467,7 +467,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
             return new Result(ex);
         }
 
-        Result send = this.Send(37, modelNumber);
+        Result send = this.Send(CalbedorCommand.SetPartNumber, modelNumber);
 
         if (send.Failure)
         {
@@ -486,7 +486,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     public Result<string> GetSerialNumber(int requestedDataBytes = SystemStringExpectedBytes)
     {
         /* Answer: The system serial number is transmitted in ASCII, padded with NUL characters */
-        Result<string> serialNumber = this.QueryString(38, requestedDataBytes);
+        Result<string> serialNumber = this.QueryString(CalbedorCommand.GetSerialNumber, requestedDataBytes);
         if (serialNumber.Failure)
         {
             _logger.Error(_loggerHeader + "Failed to query serial number.");
@@ -512,7 +512,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
             return new Result(ex);
         }
 
-        Result send = this.Send(40, serialNumber);
+        Result send = this.Send(CalbedorCommand.SetSerialNumber, serialNumber);
 
         if (send.Failure)
         {
@@ -530,7 +530,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         /* Answer: Since the system revision is a two character ASCII string the Data part of the answer is two
          * bytes: */
         int numBytes = 2;
-        Result<string> systemRevision = this.QueryString(41, numBytes);
+        Result<string> systemRevision = this.QueryString(CalbedorCommand.GetRevision, numBytes);
 
         if (systemRevision.Failure)
         {
@@ -565,7 +565,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
             return new Result(ex);
         }
 
-        Result send = this.Send(42, systemRevision);
+        Result send = this.Send(CalbedorCommand.SetRevision, systemRevision);
 
         if (send.Failure)
         {
@@ -583,7 +583,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     {
         int numBytes = 3;
 
-        Result<byte[]> response = this.Query(43, numBytes);
+        Result<byte[]> response = this.Query(CalbedorCommand.GetManufactureDate, numBytes);
         if (response.Failure)
         {
             _logger.Error(_loggerHeader + "Failed to query manufacturing date.");
@@ -610,7 +610,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     {
         /* Send: Create 3 byte arguments for year (with a 2000 offset), month, and day: */
         byte[] arguments = CalbedorBoardHelpers.CreateArgumentsFromDate(manufactureDate);
-        Result metaData = this.Send(44, arguments);
+        Result metaData = this.Send(CalbedorCommand.SetManufactureDate, arguments);
 
         if (metaData.Failure)
         {
@@ -625,7 +625,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     /// </summary>
     public Result ResetFirmware()
     {
-        Result reset = this.Send(46, SystemCommandDeviceNumber);
+        Result reset = this.Send(CalbedorCommand.Reset, SystemCommandDeviceNumber);
 
         if (reset.Failure)
         {
@@ -649,7 +649,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
             return new Result(ex);
         }
 
-        var send = this.Send(45, SystemCommandDeviceNumber, deviceAddress);
+        var send = this.Send(CalbedorCommand.SetAddress, SystemCommandDeviceNumber, deviceAddress);
 
         if (send.Failure)
         {
@@ -716,7 +716,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     public Result<CalbedorStatusByte> GetPreviousCommandStatus()
     {
         int numBytes = 1;
-        Result<byte[]> statusByte = this.Query(48, numBytes);
+        Result<byte[]> statusByte = this.Query(CalbedorCommand.GetCommandStatus, numBytes);
 
         if (statusByte.Failure)
         {
@@ -749,7 +749,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         // Send: Convert the enum to an integer and then to a byte
         int baudRateInt = (int)baudRate;
         byte baudRateByte = (byte)baudRateInt;
-        Result setBaudRate = this.Send(51, SystemCommandDeviceNumber, baudRateByte);
+        Result setBaudRate = this.Send(CalbedorCommand.SetBaudRate, SystemCommandDeviceNumber, baudRateByte);
 
         if (setBaudRate.Failure)
         {
@@ -766,7 +766,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     public Result<CalbedorBaud> GetBaudRate()
     {
         int numBytes = 1;
-        Result<byte[]> baudRate = this.Query(53, numBytes);
+        Result<byte[]> baudRate = this.Query(CalbedorCommand.GetBaudRate, numBytes);
 
         if (baudRate.Failure)
         {
@@ -797,7 +797,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         int numBytes = 4;
         byte[] arguments = new byte[] { parameter };
 
-        Result<int> parameterQuery = this.QueryInt(63, arguments, numBytes);
+        Result<int> parameterQuery = this.QueryInt(CalbedorCommand.GetParameter, arguments, numBytes);
 
         if (parameterQuery.Failure)
         {
@@ -813,7 +813,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
          * parameter id and then parameter itself (which should be 4 bytes long); */
         byte[] arguments = CalbedorBoardHelpers.CreateParameterArguments(parameter, value);
 
-        Result send = this.Send(64, arguments);
+        Result send = this.Send(CalbedorCommand.SetParameter, arguments);
 
         if (send.Failure)
         {
@@ -828,7 +828,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         int numBytes = 4;
         byte[] arguments = new byte[] { parameter };
 
-        Result<int> parameterQuery = this.QueryInt(94, arguments, numBytes);
+        Result<int> parameterQuery = this.QueryInt(CalbedorCommand.GetDeviceParameter, arguments, numBytes);
 
         if (parameterQuery.Failure)
         {
@@ -842,7 +842,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     {
         byte[] arguments = CalbedorBoardHelpers.CreateParameterArguments(parameter, value);
 
-        Result send = this.Send(95, arguments);
+        Result send = this.Send(CalbedorCommand.SetDeviceParameter, arguments);
 
         if (send.Failure)
         {
@@ -854,7 +854,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
 
     public Result LoadDefaults()
     {
-        Result send = this.Send(56, SystemCommandDeviceNumber);
+        Result send = this.Send(CalbedorCommand.LoadDefaults, SystemCommandDeviceNumber);
 
         if (send.Failure)
         {
