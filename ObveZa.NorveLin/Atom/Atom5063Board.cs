@@ -46,7 +46,7 @@ namespace ObveZa.NorveLin.Atom
 		/// <param name="baudRate">
 		/// Optional argument specifying the baud rate, defaults to 115200.
 		/// </param>
-		public Atom5063Board(string deviceName, string portName, int deviceAddress = DefaultAddress, int baudRate = 115200)
+		public Atom5063Board(string deviceName, string portName, int deviceAddress = DefaultAddress, int baudRate = DefaultBaudRate)
 			: base(deviceName, portName, deviceAddress, baudRate)
 		{
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.IO.Ports;
 using System.Linq;
+using ObveZa.NorveLin.Calbedor.CommandSet;
 using ObveZa.NorveLin.Calbedor.Helpers;
 using ObveZa.SerialDeviceModels.SerialAdapters;
 using ObveZa.SharedDevices.Configs;
@@ -30,7 +31,7 @@ namespace ObveZa.NorveLin.Atom
         private const int PidErrorScaleFactor = 100;
 
         public Atom5065Board(string deviceName, string portName, int deviceAddress = DefaultAddress,
-            int baudRate = 115200)
+            int baudRate = DefaultBaudRate)
             : base(deviceName, portName, deviceAddress, baudRate)
         {
         }
@@ -256,7 +257,7 @@ namespace ObveZa.NorveLin.Atom
 
         public Result<double> GetAmbientPressure()
         {
-            var queryResult = GetParameter(89);
+            var queryResult = GetParameter(CalbedorParameter.AmbientPressure);
             if (queryResult.Failure)
             {
                 _logger.Error(_loggerHeader + "Query Command Error: Get Ambient Pressure.");
@@ -269,7 +270,7 @@ namespace ObveZa.NorveLin.Atom
 
         public Result<int> GetEfficiency()
         {
-            var queryResult = GetParameter(90);
+            var queryResult = GetParameter(CalbedorParameter.Efficency);
             if (queryResult.Failure)
             {
                 _logger.Error(_loggerHeader + "Query Command Error: Get Efficiency.");
@@ -290,7 +291,7 @@ namespace ObveZa.NorveLin.Atom
         public Result SetAmbientPressure(Pressure ambientPressure)
         {
             var pressureInt = AtomBoardHelpers.ConvertPressureToDeviceInteger(ambientPressure);
-            var result = SetParameter(89, pressureInt);
+            var result = SetParameter(CalbedorParameter.AmbientPressure, pressureInt);
             if (result.Failure)
             {
                 _logger.Error(_loggerHeader + "Send Command Error: Set Ambient Pressure.");
@@ -309,7 +310,7 @@ namespace ObveZa.NorveLin.Atom
                 return new(ex);
             }
 
-            var result = SetParameter(90, efficiency);
+            var result = SetParameter(CalbedorParameter.Efficency, efficiency);
             if (result.Failure)
             {
                 _logger.Error(_loggerHeader + "Send Command Error: Set Efficiency.");
@@ -320,7 +321,7 @@ namespace ObveZa.NorveLin.Atom
 
         public Result SetFlowRate(int flowRate)
         {
-            const byte address = 126;
+            const byte address = CalbedorCommand.SetFlowRate;
             if (flowRate is < MinFlowRate or > MaxFlowRate)
             {
                 var ex = new ArgumentException(_loggerHeader + "Parameter Error: Set Flow Rate parameter is invalid.");
@@ -340,7 +341,7 @@ namespace ObveZa.NorveLin.Atom
 
         public Result SetStandby(AtomStandbyMode mode)
         {
-            const byte address = 128;
+            const byte address = CalbedorCommand.SetStandby;
             var result = Send(address, 0, (byte)mode);
             if (result.Failure)
             {

@@ -19,7 +19,7 @@ namespace ObveZa.NorveLin.Atom
         protected const int PressureScaleFactor = 10;
         protected const int RpmScaleFactor = 10;
 
-        public AtomBoard(string deviceName, string portName, int deviceAddress, int baudRate = 115200)
+        public AtomBoard(string deviceName, string portName, int deviceAddress, int baudRate = DefaultBaudRate)
             : base(deviceName, portName, deviceAddress, baudRate)
         {
         }
@@ -92,7 +92,7 @@ namespace ObveZa.NorveLin.Atom
 
         public Result SetControl(byte control)
         {
-            const byte address = 85;
+            const byte address = CalbedorCommand.SetControl;
             if (control > PumpOn)
             {
                 var ex = new ArgumentException(_loggerHeader + "Failed to set control, parameter is invalid.");
@@ -123,7 +123,7 @@ namespace ObveZa.NorveLin.Atom
 
         public Result SaveParameters()
         {
-            const byte address = 57;
+            const byte address = CalbedorCommand.SaveParameters;
             var result = Send(address, 0);
             if (result.Failure)
             {
@@ -136,7 +136,7 @@ namespace ObveZa.NorveLin.Atom
         public Result<double> GetVacuumPressure()
         {
             const int responseDataBytes = 4;
-            const byte address = 108;
+            const byte address = CalbedorCommand.GetPressure;
             var queryResult = QueryInt(address, responseDataBytes);
             if (queryResult.Failure)
             {
@@ -150,7 +150,7 @@ namespace ObveZa.NorveLin.Atom
 
         protected Result<string> GetPCBPartNumber(int requestedDataBytes)
         {
-            const byte address = 58;
+            const byte address = CalbedorCommand.GetPcbPN;
             var queryResult = QueryString(address, requestedDataBytes);
             if (queryResult.Failure)
             {
@@ -163,7 +163,7 @@ namespace ObveZa.NorveLin.Atom
         public Result<string> GetPCBSerialNumber()
         {
             const int requestedDataBytes = 11;
-            const byte address = 122;
+            const byte address = CalbedorCommand.GetPcbSN;
             var queryResult = QueryString(address, requestedDataBytes);
             if (queryResult.Failure)
             {
@@ -176,7 +176,7 @@ namespace ObveZa.NorveLin.Atom
         public Result<string> GetPCBRevision()
         {
             const int requestedDataBytes = 2;
-            const byte address = 124;
+            const byte address = CalbedorCommand.GetPcbRev;
             var queryResult = QueryString(address, requestedDataBytes);
             if (queryResult.Failure)
             {
@@ -188,7 +188,7 @@ namespace ObveZa.NorveLin.Atom
 
         public Result<Pressure> GetSetPoint()
         {
-            var queryResult = GetParameter(88);
+            var queryResult = GetParameter(CalbedorParameter.SetPoint);
             if (queryResult.Failure)
             {
                 _logger.Error("Query Command Error: Get Set Point ");
@@ -201,7 +201,7 @@ namespace ObveZa.NorveLin.Atom
 
         public Result<TimeSpan> GetPumpDownTimeout()
         {
-            var queryResult = GetParameter(94);
+            var queryResult = GetParameter(CalbedorParameter.PDTimeout);
             if (queryResult.Failure)
             {
                 _logger.Error("Query Command Error: Get Pump Down Timeout");
@@ -215,7 +215,7 @@ namespace ObveZa.NorveLin.Atom
 
         public Result<TimeSpan> GetErrorTimeout()
         {
-            var queryResult = GetParameter(95);
+            var queryResult = GetParameter(CalbedorParameter.ErrorTimeout);
             if (queryResult.Failure)
             {
                 _logger.Error("Query Command Error: Get Error Timeout");
@@ -229,7 +229,7 @@ namespace ObveZa.NorveLin.Atom
 
         public Result<double> GetMaximumRpm()
         {
-            var queryResult = GetParameter(91);
+            var queryResult = GetParameter(CalbedorParameter.MaxPIDRPM);
             if (queryResult.Failure)
             {
                 _logger.Error("Query Command Error: Get Maximum RPM");
@@ -243,7 +243,7 @@ namespace ObveZa.NorveLin.Atom
         public Result SetSetpoint(int setPoint)
         {
             int scaledPressure = setPoint * PressureScaleFactor;
-            var result = SetParameter(88, scaledPressure);
+            var result = SetParameter(CalbedorParameter.SetPoint, scaledPressure);
             if (result.Failure)
             {
                 _logger.Error("Send Command Error: Set Setpoint");
@@ -255,7 +255,7 @@ namespace ObveZa.NorveLin.Atom
         public Result SetPumpDownTimeout(TimeSpan timeout)
         {
             var targetSeconds = (int)timeout.TotalSeconds;
-            var result = SetParameter(94, targetSeconds);
+            var result = SetParameter(CalbedorParameter.PDTimeout, targetSeconds);
             if (result.Failure)
             {
                 _logger.Error("Send Command Error: Set Pump Down Timeout");
@@ -267,7 +267,7 @@ namespace ObveZa.NorveLin.Atom
         public Result SetErrorTimeout(TimeSpan timeout)
         {
             var targetSeconds = (int)timeout.TotalSeconds;
-            var result = SetParameter(95, targetSeconds);
+            var result = SetParameter(CalbedorParameter.ErrorTimeout, targetSeconds);
             if (result.Failure)
             {
                 _logger.Error("Send Command Error: Set Error Timeout");
@@ -281,7 +281,7 @@ namespace ObveZa.NorveLin.Atom
             const int bytesPerValue = 2;
             int byteCount = numberOfValues * bytesPerValue;
             var bytes = new[] { (byte)numberOfValues, (byte)startIndex };
-            const byte address = 121;
+            const byte address = CalbedorCommand.GetStatus;
             var statusResult = Query(address, bytes, byteCount);
             if (statusResult.Failure)
             {
@@ -312,7 +312,7 @@ namespace ObveZa.NorveLin.Atom
         public Result FactoryTest(byte parameter, byte value)
         {
             var bytes = new[] { parameter, value };
-            const byte address = 255;
+            const byte address = CalbedorCommand.FactoryCommand;
             var result = Send(address, bytes);
             if (result.Failure)
             {
@@ -325,14 +325,14 @@ namespace ObveZa.NorveLin.Atom
         public Result ForceOff()
         {
             const byte param = 1;
-            const byte value = 0;
+            const byte value = (byte)AtomForceOption.Off;
             return FactoryTest(param, value);
         }
 
         public Result ForceErrorOutput()
         {
             const byte param = 1;
-            const byte value = 1;
+            const byte value = (byte)AtomForceOption.ErrorOutputOn;
             return FactoryTest(param, value);
         }
 
@@ -344,7 +344,7 @@ namespace ObveZa.NorveLin.Atom
         public Result Force100RPM()
         {
             const byte param = 1;
-            const byte value = 3;
+            const byte value = (byte)AtomForceOption.Force100RPM;
             return FactoryTest(param, value);
         }
 
