@@ -114,7 +114,7 @@ public class DGUDegasserBoard
     }
     public Result<string> GetPCBSerialNumber()
     {
-        int field = 10;
+        int field = EEPROMField.PCBSerialNumber;
         int numberOfValues = 2;
         var result = QueryEEPROMString(field, numberOfValues);
         if (result.Failure)
@@ -165,7 +165,7 @@ public class DGUDegasserBoard
     public Result StartPump()
     {
         var parameter = OperatingParameter.SetControl;
-        byte newValue = 1;
+        byte newValue = (byte)SetControlOption.On;
         var result = WriteSingleCoil(parameter, newValue);
         if (result.Failure)
         {
@@ -180,7 +180,7 @@ public class DGUDegasserBoard
     public Result StopPump()
     {
         var parameter = OperatingParameter.SetControl;
-        byte newValue = 0;
+        byte newValue = (byte)SetControlOption.Off;
         var result = WriteSingleCoil(parameter, newValue);
         if (result.Failure)
         {
@@ -195,7 +195,7 @@ public class DGUDegasserBoard
     public Result Force100Millivolt()
     {
         var parameter = OperatingParameter.ForceControl;
-        byte newValue = 2;
+        byte newValue = (byte)ForceControlOption.MV100;
         var result = WriteSingleCoil(parameter, newValue);
         if (result.Failure)
         {
@@ -210,7 +210,7 @@ public class DGUDegasserBoard
     public Result ForceErrorOutput()
     {
         var parameter = OperatingParameter.ForceControl;
-        byte newValue = 1;
+        byte newValue = (byte)ForceControlOption.Alarm;
         var result = WriteSingleCoil(parameter, newValue);
         if (result.Failure)
         {
@@ -225,7 +225,7 @@ public class DGUDegasserBoard
     public Result ForceOff()
     {
         var parameter = OperatingParameter.ForceControl;
-        byte newValue = 0;
+        byte newValue = (byte)ForceControlOption.Off;
         var result = WriteSingleCoil(parameter, newValue);
         if (result.Failure)
         {
@@ -240,7 +240,7 @@ public class DGUDegasserBoard
     public Result Force100RPM()
     {
         var parameter = OperatingParameter.ForceControl;
-        byte newValue = 3;
+        byte newValue = (byte)ForceControlOption.RPM100;
         var result = WriteSingleCoil(parameter, newValue);
         if (result.Failure)
         {
@@ -284,7 +284,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result<DGUDegasserState> GetDegasserSystemState()
     {
-        var result = QueryOperatingParameter(0); // System state
+        var result = QueryOperatingParameter(OperatingParameterIndex.SystemStateIndex);
         if (result.Failure)
         {
             string msg = _loggerHeader + "Failed to get system state device.";
@@ -308,7 +308,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result<Pressure> GetSetPoint()
     {
-        int dguField = 36; // Vacuum setpoint
+        int dguField = EEPROMField.VacuumSetpoint;
         int numberOfValues = 1;
         var responseResult = QueryEEPROMWords(dguField, numberOfValues);
         if (responseResult.Failure)
@@ -326,7 +326,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result<Pressure> GetActualVacuum()
     {
-        var result = QueryOperatingParameter(3); // Pressure
+        var result = QueryOperatingParameter(OperatingParameterIndex.ActualVacuumIndex);
         if (result.Failure)
         {
             string msg = _loggerHeader + "Failed to get actual vacuum from device.";
@@ -342,7 +342,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result<double> GetActualMotorSpeed()
     {
-        var result = QueryOperatingParameter(4); // Motor speed
+        var result = QueryOperatingParameter(OperatingParameterIndex.MotorSpeedIndex);
         if (result.Failure)
         {
             string msg = _loggerHeader + "Failed to get actual motor speed from device.";
@@ -358,7 +358,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result<double> GetMaximumRpm()
     {
-        int dguField = 46; // Maximum RPM
+        int dguField = EEPROMField.MaximumRPM;
         int numberOfValues = 1;
         var responseResult = QueryEEPROMWords(dguField, numberOfValues);
         if (responseResult.Failure)
@@ -376,7 +376,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result<int> GetAdcCounts()
     {
-        var result = QueryOperatingParameter(1); // ADC counts
+        var result = QueryOperatingParameter(OperatingParameterIndex.ADCCountsIndex);
         if (result.Failure)
         {
             string msg = _loggerHeader + "Failed to get ADC counts from device.";
@@ -390,7 +390,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result<Pressure> GetVacuumReadyThreshold()
     {
-        int dguField = 38; // Vacuum ready threshold
+        int dguField = EEPROMField.ReadyThreshold;
         int numberOfValues = 1;
         var responseResult = QueryEEPROMWords(dguField, numberOfValues);
         if (responseResult.Failure)
@@ -408,7 +408,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result SetPumpDownTimeout(TimeSpan timeout)
     {
-        int dguField = 52; // Pump down timeout
+        int dguField = EEPROMField.PumpdownTime;
         int timeoutInSeconds = (int)timeout.TotalSeconds;
         var result = WriteEEPROM(dguField, timeoutInSeconds);
         if (result.Failure)
@@ -423,7 +423,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result<TimeSpan> GetPumpDownTimeout()
     {
-        int dguField = 52; // Pump down timeout
+        int dguField = EEPROMField.PumpdownTime;
         int numberOfValues = 1;
         var responseResult = QueryEEPROMWords(dguField, numberOfValues);
         if (responseResult.Failure)
@@ -441,7 +441,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result SetErrorTimeout(TimeSpan timeout)
     {
-        int dguField = 54; // Error timeout
+        int dguField = EEPROMField.ErrorTimeout;
         int timeoutInSeconds = (int)timeout.TotalSeconds;
         var result = WriteEEPROM(dguField, timeoutInSeconds);
         if (result.Failure)
@@ -456,7 +456,7 @@ public class DGUDegasserBoard
     /// </summary>
     public Result<TimeSpan> GetErrorTimeout()
     {
-        int dguField = 54; // Error timeout
+        int dguField = EEPROMField.ErrorTimeout;
         int numberOfValues = 1;
         var responseResult = QueryEEPROMWords(dguField, numberOfValues);
         if (responseResult.Failure)
@@ -493,7 +493,7 @@ public class DGUDegasserBoard
     public Result<string> GetPCBPartNumberData()
     {
         int numberOfBytes = 5;
-        var result = QueryEEPROMString(0, numberOfBytes); // PCB part number
+        var result = QueryEEPROMString(EEPROMField.PCBPartNumber, numberOfBytes);
         if (result.Failure)
         {
             string msg = _loggerHeader + "Failed to get PCB part number data.";
@@ -507,7 +507,7 @@ public class DGUDegasserBoard
     public Result<string> GetFirmwareData()
     {
         int numberOfBytes = 5;
-        var result = QueryEEPROMString(18, numberOfBytes); // Firmware part number
+        var result = QueryEEPROMString(EEPROMField.FirmwarePartNumber, numberOfBytes);
         if (result.Failure)
         {
             string msg = _loggerHeader + "Failed to get firmware data.";

@@ -130,15 +130,15 @@ namespace ObveZa.NorveLin.DGUDegassers.Helpers
 			}
 
 			// Start by calculating the CRC based on the input data.
-			var crcBytes = responseLength - ModbusCRCHelpers.CRCLength;
-			var responseData = new byte[crcBytes];
-			Array.Copy(responseBytes, responseData, crcBytes);
+			var dataLength = responseLength - ModbusCRCHelpers.CRCLength;
+			var responseData = new byte[dataLength];
+			Array.Copy(responseBytes, responseData, dataLength);
 			var calculatedCrc = ModbusCRCHelpers.CalculateModbusCRC(responseData);
 
 			// Then pull out CRC bytes from response packet.
 			var responseCrcStartIndex = responseLength - ModbusCRCHelpers.CRCLength;
-			var responseCrc = new byte[2];
-			Array.Copy(responseBytes, responseCrcStartIndex, responseCrc, 0, 2);
+			var responseCrc = new byte[ModbusCRCHelpers.CRCLength];
+			Array.Copy(responseBytes, responseCrcStartIndex, responseCrc, 0, ModbusCRCHelpers.CRCLength);
 
 			// Compare them.
 			var crcMatch = responseCrc.SequenceEqual(calculatedCrc);
