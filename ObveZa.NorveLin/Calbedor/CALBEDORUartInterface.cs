@@ -340,7 +340,7 @@ public class CALBEDORUartInterface : BaseDevice, ISerialInterface
                 bytesRead += numReadBytes;
 
                 // If the buffer contains the termination byte, we're done.
-                if (bytesBuffer.Contains((byte)'\r'))
+                if (bytesBuffer.Contains((byte)CALBEDORUartInterfaceHelpers.MessageTermination))
                 {
                     terminationByteFound = true;
                 }

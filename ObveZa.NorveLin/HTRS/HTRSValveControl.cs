@@ -18,7 +18,7 @@ public class HTRSValveControl : BaseRheoLinkBoard, IValveControl
     /// Creates a new instance of this class.
     /// </summary>
     /// <param name="deviceName">The device name.</param>
-    public HTRSValveControl(string deviceName, string portName, int deviceAddress = 32, int baudRate = 19200)
+    public HTRSValveControl(string deviceName, string portName, int deviceAddress = RheoLinkDefaultAddress, int baudRate = DefaultBaudRate)
         : base(deviceName, portName, deviceAddress, baudRate)
     { /* nothing to do */ }
 
@@ -27,14 +27,14 @@ public class HTRSValveControl : BaseRheoLinkBoard, IValveControl
     /// </summary>
     /// <param name="deviceName">The device name.</param>
     /// <param name="serialPort">The serial port.</param>
-    public HTRSValveControl(string deviceName, SerialPort serialPort, int deviceAddress = 32)
+    public HTRSValveControl(string deviceName, SerialPort serialPort, int deviceAddress = RheoLinkDefaultAddress)
         : base(deviceName, serialPort, deviceAddress)
     { /* nothing to do */ }
 
     /// <summary>
     /// Creates a new instance of this class.
     /// </summary>
-    public HTRSValveControl(string deviceName, ISerialInterface serialInterface, int deviceAddress = 32)
+    public HTRSValveControl(string deviceName, ISerialInterface serialInterface, int deviceAddress = RheoLinkDefaultAddress)
         : base(deviceName, serialInterface, deviceAddress)
     { /* nothing to do */ }
 

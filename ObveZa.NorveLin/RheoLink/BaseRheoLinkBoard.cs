@@ -189,7 +189,7 @@ namespace ObveZa.NorveLin.RheoLink
             return SerialInterface.Send(DeviceAddress, packet);
         }
 
-        public Result<byte[]> Query(RheoLinkProtocolMessage message, int requestedDataBytes = 1)
+        public Result<byte[]> Query(RheoLinkProtocolMessage message, int requestedDataBytes = RheoLinkResponseHelpers.DefaultBytesToRequest)
         {
             // Data returned from device should be:
             //
@@ -230,7 +230,7 @@ namespace ObveZa.NorveLin.RheoLink
 
         public Result<int> GetStatus()
         {
-            var result = Query((byte)'S', 1);
+            var result = Query(RheoLinkCommand.GetStatus, RheoLinkResponseHelpers.DefaultBytesToRequest);
             if (result.Failure)
             {
                 var errorMessage = _loggerHeader + "Failed to get status, query to device failed.";
@@ -261,12 +261,12 @@ namespace ObveZa.NorveLin.RheoLink
 
         public Result SetPosition(int position)
         {
-            return Send((byte)'P', (byte)position);
+            return Send(RheoLinkCommand.Position, (byte)position);
         }
 
         public Result HomePosition()
         {
-            return Send((byte)'M');
+            return Send(RheoLinkCommand.Home);
         }
 
         protected Result WaitForValveMove(TimeSpan? timeout = null)
@@ -300,7 +300,7 @@ namespace ObveZa.NorveLin.RheoLink
 
         public Result<bool> IsValveMoving()
         {
-            var getStatusResult = Query((byte)'S', 1);
+            var getStatusResult = Query(RheoLinkCommand.GetStatus, RheoLinkResponseHelpers.DefaultBytesToRequest);
             if (getStatusResult.Failure)
             {
                 return new Result<bool>(getStatusResult.Exception);

@@ -239,7 +239,7 @@ namespace ObveZa.NorveLin.RheoLink
                         dataBytes.AddRange(buffer.Take(bytesRead));
                         numberOfBytesReceived += bytesRead;
 
-                        if (buffer.Contains((byte)13))
+                        if (buffer.Contains(RheoLinkUartInterfaceHelpers.MessageTermination))
                         {
                             endFound = true;
                         }

@@ -11,17 +11,17 @@ namespace ObveZa.NorveLin.Titan
 {
     public class TitanBoard : BaseRheoLinkBoard, IValveControl, IDevice
     {
-        public TitanBoard(string deviceName, string portName, int deviceAddress = 32, int baudRate = 19200)
+        public TitanBoard(string deviceName, string portName, int deviceAddress = RheoLinkDefaultAddress, int baudRate = DefaultBaudRate)
             : base(deviceName, portName, deviceAddress, baudRate)
         {
         }
 
-        public TitanBoard(string deviceName, SerialPort serialPort, int deviceAddress = 32)
+        public TitanBoard(string deviceName, SerialPort serialPort, int deviceAddress = RheoLinkDefaultAddress)
             : base(deviceName, serialPort, deviceAddress)
         {
         }
 
-        public TitanBoard(string deviceName, ISerialInterface serialInterface, int deviceAddress = 32)
+        public TitanBoard(string deviceName, ISerialInterface serialInterface, int deviceAddress = RheoLinkDefaultAddress)
             : base(deviceName, serialInterface, deviceAddress)
         {
         }

@@ -6,17 +6,17 @@ namespace ObveZa.NorveLin.Titan
 {
     public sealed class TitanHPValveControl : TitanBoard
     {
-        public TitanHPValveControl(string deviceName, string portName, int deviceAddress = 32, int baudRate = 19200)
+        public TitanHPValveControl(string deviceName, string portName, int deviceAddress = RheoLinkDefaultAddress, int baudRate = DefaultBaudRate)
             : base(deviceName, portName, deviceAddress, baudRate)
         {
         }
 
-        public TitanHPValveControl(string deviceName, SerialPort serialPort, int deviceAddress = 32)
+        public TitanHPValveControl(string deviceName, SerialPort serialPort, int deviceAddress = RheoLinkDefaultAddress)
             : base(deviceName, serialPort, deviceAddress)
         {
         }
 
-        public TitanHPValveControl(string deviceName, ISerialInterface serialInterface, int deviceAddress = 32)
+        public TitanHPValveControl(string deviceName, ISerialInterface serialInterface, int deviceAddress = RheoLinkDefaultAddress)
             : base(deviceName, serialInterface, deviceAddress)
         {
         }
