@@ -70,7 +70,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// <summary>
 	/// Constructor
 	/// </summary>
-	public SVMBoard(string deviceName, string portName, int deviceAddress = DefaultAddress, int baudRate = 115200)
+	public SVMBoard(string deviceName, string portName, int deviceAddress = DefaultAddress, int baudRate = DefaultBaudRate)
 			: base(deviceName, portName, deviceAddress, baudRate)
 	{ }
 
@@ -175,8 +175,8 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 
 		try
 		{
-			byte firstByte = bytes[4];
-			return (CalbedorStatusByte)firstByte;
+			byte errorCode = bytes[SVMBoardHelpers.ErrorCodeIndex];
+			return (CalbedorStatusByte)errorCode;
 		}
 		catch (IndexOutOfRangeException e)
 		{
@@ -240,7 +240,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </returns>
 	public Result AssignSolenoid(string signalName, int channel)
 	{
-		if (channel < 1 || channel > 10)
+		if (channel < SVMBoardHelpers.SolenoidChannelMin || channel > SVMBoardHelpers.SolenoidChannelMax)
 		{
 			string errorMessage = $"{_loggerHeader}Solenoid number {channel}, is not valid, cannot assign solenoid.";
 			Exception exception = new ArgumentException(errorMessage);
@@ -288,7 +288,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </returns>
 	public Result ActivateSolenoidValve(byte solenoidValveNumber)
 	{
-		if (solenoidValveNumber is < 1 or > 10)
+		if (solenoidValveNumber is < SVMBoardHelpers.SolenoidChannelMin or > SVMBoardHelpers.SolenoidChannelMax)
 		{
 			string errorMessage = $"{_loggerHeader}Failed to activate solenoid, " +
 				$"solenoid number {solenoidValveNumber} is not valid.";
@@ -340,7 +340,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// </returns>
 	public Result DeactivateSolenoidValve(byte solenoidValveNumber)
 	{
-		if (solenoidValveNumber is < 1 or > 10)
+		if (solenoidValveNumber is < SVMBoardHelpers.SolenoidChannelMin or > SVMBoardHelpers.SolenoidChannelMax)
 		{
 			string errorMessage = $"{_loggerHeader}Failed to deactivate solenoid, " +
 				$"solenoid number {solenoidValveNumber} is not valid.";
@@ -478,10 +478,10 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// <inheritdoc cref="IAnalogInputDevice.GetAnalogInput(int)"/>
 	public Result<Voltage> GetAnalogInput(int channel)
 	{
-		if (channel is < 0 or > 4)
+		if (channel is < SVMBoardHelpers.AnalogInputChannelMin or > SVMBoardHelpers.AnalogInputChannelMax)
 		{
 			string errorMessage = $"{_loggerHeader}Failed to get analog input, channel is {channel} but must be between " +
-				$"[{0},{4}]";
+				$"[{SVMBoardHelpers.AnalogInputChannelMin},{SVMBoardHelpers.AnalogInputChannelMax}]";
 			Exception exception = new ArgumentException(errorMessage);
 			_logger.Error(exception);
 			return new Result<Voltage>(exception);
@@ -528,10 +528,10 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// <inheritdoc cref="IAnalogOutputDevice.SetAnalogOutput(int, Voltage)"/>
 	public Result SetAnalogOutput(int channel, Voltage voltage)
 	{
-		if (channel is < 0 or > 1)
+		if (channel is < SVMBoardHelpers.AnalogOutputChannelMin or > SVMBoardHelpers.AnalogOutputChannelMax)
 		{
 			string errorMessage = $"{_loggerHeader}Failed to set analog output, channel is {channel} but must be between " +
-				$"[{0},{1}]";
+				$"[{SVMBoardHelpers.AnalogOutputChannelMin},{SVMBoardHelpers.AnalogOutputChannelMax}]";
 			Exception exception = new ArgumentException(errorMessage);
 			_logger.Error(exception);
 			return new Result(exception);
@@ -561,7 +561,7 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 		{
 			string errorMessage = $"{_loggerHeader}Failed to set analog output.";
 			_logger.Error(errorMessage);
-			return sendResult; ;
+			return sendResult;
 		}
 
 		return Result.Ok;
@@ -735,10 +735,10 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	///  <param name="slamTime">The slam time in milliseconds, [1, 1000]</param>
 	public Result SetSolenoidSlamTime(int slamTime)
 	{
-		if (slamTime is < 1 or > 1000)
+		if (slamTime is < SVMBoardHelpers.SolenoidSlamTimeMin or > SVMBoardHelpers.SolenoidSlamTimeMax)
 		{
 			string failureMessage = $"{_loggerHeader}Solenoid Slam Time of {slamTime} is outside the range of " +
-				$"[{1},{1000}]";
+				$"[{SVMBoardHelpers.SolenoidSlamTimeMin},{SVMBoardHelpers.SolenoidSlamTimeMax}]";
 			Result result = new Result(new ArgumentException(failureMessage));
 			_logger.Error(result);
 			return result;
@@ -802,10 +802,10 @@ public class SVMBoard : BaseCalbedorBoard, IAnalogInputDevice, IAnalogOutputDevi
 	/// <param name="dutyCycle">The duty cycle as a percentage, [1, 100]</param>
 	public Result SetDutyCycle(int dutyCycle)
 	{
-		if (dutyCycle is < 1 or > 100)
+		if (dutyCycle is < SVMBoardHelpers.SolenoidDutyCyclePercentMin or > SVMBoardHelpers.SolenoidDutyCyclePercentMax)
 		{
 			string failureMessage = $"{_loggerHeader}Failed to set solenoid duty cycle, duty cycle of {dutyCycle} is outside " +
-				$"the range of [{1},{100}]";
+				$"the range of [{SVMBoardHelpers.SolenoidDutyCyclePercentMin},{SVMBoardHelpers.SolenoidDutyCyclePercentMax}]";
 			Result result = new Result(new ArgumentException(failureMessage));
 			_logger.Error(result);
 			return result;

@@ -55,7 +55,7 @@ public static class SVMBoardHelpers
 
     public static Voltage DecodeADCValue(int adcValue, SVMVoltageReference referenceLevel)
     {
-        double volts = (adcValue * referenceLevel.Voltage.InVolts()) / ((double)ADCRange);
+        double volts = adcValue * referenceLevel.Voltage.InVolts() / ADCRange;
         return new Voltage(volts);
     }
 }
