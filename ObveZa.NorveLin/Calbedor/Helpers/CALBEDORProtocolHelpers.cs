@@ -161,7 +161,7 @@ public static class CALBEDORProtocolHelpers
         }
 
         // Check if there is any bytes to return.
-        var dataBytesLength = packetLength - 4; // LEN byte + CRC_MSB + CRC_LSB + STATUS.
+        var dataBytesLength = packetLength - BaseResponseLength; // LEN byte + CRC_MSB + CRC_LSB + STATUS.
         if (dataBytesLength < 0 || ResponseHeaderLength + dataBytesLength > responsePacket.Length)
         {
             var exceptionMessage = $"Response length byte of {responsePacket[ResponseLengthOffset]} does not fit a response of {responsePacket.Length} bytes.";
@@ -171,7 +171,7 @@ public static class CALBEDORProtocolHelpers
         }
 
         var dataBytes = new byte[dataBytesLength];
-        Array.Copy(responsePacket, 2, dataBytes, 0, dataBytesLength);
+        Array.Copy(responsePacket, ResponseHeaderLength, dataBytes, 0, dataBytesLength);
 
         // Return the result.
         return dataBytes;
