@@ -95,8 +95,8 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     {
         if (deviceConfig.DeviceAddress is null)
         {
-            string result = _loggerHeader + "Configuration requires device address but it is not defined.";
-            Exception ex = new Exception(result);
+            string logMessage = _loggerHeader + "Configuration requires device address but it is not defined.";
+            Exception ex = new Exception(logMessage);
             _logger.Error(ex);
             throw ex;
         }
@@ -211,9 +211,9 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         // to other devices and it is the responsibility of the host/master to connect to the I2C device. 
         if (IsUsingI2C)
         {
-            string result = _loggerHeader + "Attempted closing I2C connection but no action is required and should be " +
+            string logMessage = _loggerHeader + "Attempted closing I2C connection but no action is required and should be " +
                             "handled on a higher level via host.";
-            _logger.Info(result);
+            _logger.Info(logMessage);
             return Result.Ok;
         }
 
@@ -256,8 +256,8 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         {
             byte[] data = processData.Data;
             string strByte = ByteToStringHelpers.ByteArrayToDisplayString(data);
-            string result = $"Query bytes after processing = {strByte}.";
-            _logger.Trace(result);
+            string logMessage = $"Query bytes after processing = {strByte}.";
+            _logger.Trace(logMessage);
         }
 
         return processData;
@@ -461,8 +461,8 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         /* Send: Convert the model number string to a byte array padded to the maximum length by a NUL character: */
         if (modelNumber.Length > SystemStringMaxLength)
         {
-            string result = _loggerHeader + "Failed to set system model number, model number too long.";
-            Exception ex = new(result);
+            string logMessage = _loggerHeader + "Failed to set system model number, model number too long.";
+            Exception ex = new(logMessage);
             _logger.Error(ex);
             return new Result(ex);
         }
@@ -506,8 +506,8 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         /* Send: Convert the serial number string to a byte array padded to the maximum length by a NUL character: */
         if (serialNumber.Length > SystemStringMaxLength)
         {
-            string result = _loggerHeader + "Failed to set serial number, serial number too long.";
-            Exception ex = new(result);
+            string logMessage = _loggerHeader + "Failed to set serial number, serial number too long.";
+            Exception ex = new(logMessage);
             _logger.Error(ex);
             return new Result(ex);
         }
@@ -551,16 +551,16 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
 
         if (string.IsNullOrWhiteSpace(systemRevision))
         {
-            string result = _loggerHeader + "Failed to set system revision, revision is empty or blank.";
-            Exception ex = new(result);
+            string logMessage = _loggerHeader + "Failed to set system revision, revision is empty or blank.";
+            Exception ex = new(logMessage);
             _logger.Error(ex);
             return new Result(ex);
         }
 
         if (!Regex.IsMatch(systemRevision, pattern))
         {
-            string result = _loggerHeader + "Failed to set system revision, revision is invalid.";
-            Exception ex = new(result);
+            string logMessage = _loggerHeader + "Failed to set system revision, revision is invalid.";
+            Exception ex = new(logMessage);
             _logger.Error(ex);
             return new Result(ex);
         }
@@ -642,9 +642,9 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     {
         if ((deviceAddress < minDeviceAddress) || (deviceAddress > maxDeviceAddress))
         {
-            string result = _loggerHeader + $"Failed to set device address, new address not " +
+            string logMessage = _loggerHeader + $"Failed to set device address, new address not " +
                 $"within {minDeviceAddress}-{maxDeviceAddress} range.";
-            Exception ex = new(result);
+            Exception ex = new(logMessage);
             _logger.Error(ex);
             return new Result(ex);
         }
@@ -700,8 +700,8 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
         } while (DateTime.Now < endTime);
 
         // Otherwise, log and return failure:
-        string result = _loggerHeader + "Timeout occurred while waiting for previous command to complete.";
-        Exception timeoutEx = new TimeoutException(result);
+        string logMessage = _loggerHeader + "Timeout occurred while waiting for previous command to complete.";
+        Exception timeoutEx = new TimeoutException(logMessage);
         _logger.Error(timeoutEx);
         return new Result(timeoutEx);
     }
@@ -778,8 +778,8 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
 
         if (!data.Any())
         {
-            string result = _loggerHeader + "Failed to query baud rate, no baud rate response.";
-            Exception ex = new(result);
+            string logMessage = _loggerHeader + "Failed to query baud rate, no baud rate response.";
+            Exception ex = new(logMessage);
             _logger.Error(ex);
             return new Result<CalbedorBaud>(ex);
         }
@@ -858,8 +858,8 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
 
         if (send.Failure)
         {
-            string result = _loggerHeader + "Failed to load defaults.";
-            Exception ex = new(result);
+            string logMessage = _loggerHeader + "Failed to load defaults.";
+            Exception ex = new(logMessage);
             _logger.Error(ex);
         }
 
