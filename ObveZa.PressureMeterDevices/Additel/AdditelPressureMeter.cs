@@ -326,7 +326,7 @@ namespace ObveZa.PressureMeterDevices.Additel
             var response = QueryOk(scanRateInstruction);
             if (response.Failure)
             {
-                _logger.Error($"$Failed to set scan rate.");
+                _logger.Error("Failed to set scan rate.");
             }
 
             return response;

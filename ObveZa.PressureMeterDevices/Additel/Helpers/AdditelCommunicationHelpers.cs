@@ -98,14 +98,12 @@ public static class AdditelCommunicationHelpers
         int dataLength = returnLength - MinimumReturnLength + 1;
         if (dataLength == 1)
         {
-            string response1 = fields[DataIndex];
-            return response1;
+            return fields[DataIndex];
         }
 
         string[] data = new string[dataLength];
         Array.Copy(fields, DataIndex, data, 0, dataLength);
-        string responseN = string.Join(Separator.ToString(), data);
-        return responseN;
+        return string.Join(Separator.ToString(), data);
     }
 
     private static Result ProcessResponseError(string returnedCode)

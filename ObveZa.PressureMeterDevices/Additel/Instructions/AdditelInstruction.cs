@@ -35,7 +35,7 @@ namespace ObveZa.PressureMeterDevices.Additel.Instructions
             parts.Add(Command);
             parts.AddRange(_parameters);
 
-            char separatorChar = ':';
+            char separatorChar = AdditelCommunicationHelpers.Separator;
             string withoutTerminator = string.Join($"{separatorChar}", parts);
             return withoutTerminator + AdditelCommunicationHelpers.CommandTermination;
         }

@@ -35,7 +35,7 @@ namespace ObveZa.PressureMeterDevices.PS145.Helpers
 
         public static Result<PS145ErrorCode> ProcessStatusResponse(byte[] statusArray)
         {
-            if (statusArray.Length <= 4)
+            if (statusArray.Length <= ErrorCodeIndex)
             {
                 string failMessage = "Failed to get status, not enough bytes received from device.";
                 Exception exception = new IndexOutOfRangeException(failMessage);
@@ -44,7 +44,7 @@ namespace ObveZa.PressureMeterDevices.PS145.Helpers
 
             try
             {
-                byte statusFlag = statusArray[0];
+                byte statusFlag = statusArray[StatusCodeIndex];
                 bool noError = statusFlag == 0;
                 if (noError)
                     return PS145ErrorCode.NoError;
