@@ -1,4 +1,3 @@
-using ObveZa.NorveLin.Calbedor;
 using ObveZa.PressureMeterDevices;
 using ObveZa.PressureMeterDevices.PS145;
 using ObveZa.PressureMeterDevices.PS200;
@@ -48,7 +47,7 @@ namespace PressureSensorViewer.Core.Helpers
                 return new Result<PS145PressureSensor>(ex);
             }
 
-            var result = ((BaseCalbedorBoard)ps145).Connect();
+            var result = ps145.Connect();
             if(result.Failure)
             {
                 return new Result<PS145PressureSensor>((PS145PressureSensor?)null);
@@ -80,40 +79,38 @@ namespace PressureSensorViewer.Core.Helpers
 
         private static bool ConfirmPS200Exists(PS200PressureSensor ps200PressureSensor)
         {
-            const int commandNumToRead = 0x04;
-            const int commandNumToRead2 = 0x01;
-            const int alternateCommandNumToRead = 0x00;
+            const int bytesToRead = 0x04;
             var deviceAddress = ps200PressureSensor.DeviceAddress;
 
-            var writePacket = PS200CommandHelpers.BuildWritePacket(commandNumToRead2);
-            var response = ps200PressureSensor.I2CHost.Query(deviceAddress, writePacket, commandNumToRead);
-            if(response.Failure)
+            var writePacket = PS200CommandHelpers.BuildWritePacket(PS200Command.GetSerialNumber);
+            var serialNumberResponse = ps200PressureSensor.I2CHost.Query(deviceAddress, writePacket, bytesToRead);
+            if(serialNumberResponse.Failure)
             {
                 return false;
             }
 
-            writePacket = PS200CommandHelpers.BuildWritePacket(alternateCommandNumToRead);
-            var response2 = ps200PressureSensor.I2CHost.Query(deviceAddress, writePacket, commandNumToRead);
-            if(response2.Failure)
+            writePacket = PS200CommandHelpers.BuildWritePacket(PS200Command.EnterPressureReadingMode);
+            var pressureResponse = ps200PressureSensor.I2CHost.Query(deviceAddress, writePacket, bytesToRead);
+            if(pressureResponse.Failure)
             {
                 return false;
             }
 
-            var data = response.Data!;
-            if(data.Length < commandNumToRead)
+            var serialNumberData = serialNumberResponse.Data!;
+            if(serialNumberData.Length < bytesToRead)
             {
                 return false;
             }
 
-            var data2 = response2.Data!;
-            if(data2.Length < commandNumToRead)
+            var pressureData = pressureResponse.Data!;
+            if(pressureData.Length < bytesToRead)
             {
                 return false;
             }
 
-            for(var i = 0; i < commandNumToRead; i++)
+            for(var i = 0; i < bytesToRead; i++)
             {
-                if(data[i] != data2[i])
+                if(serialNumberData[i] != pressureData[i])
                 {
                     return true;
                 }

@@ -109,7 +109,7 @@ public class DeviceManager
 
         try
         {
-            dongle = new CALBEDORDongle(portName, baudRate: 115200);
+            dongle = new CALBEDORDongle(portName, baudRate: CALBEDORDongle.DefaultBaudRate);
             
             // Ensure there isn't any delay between communications to the interface device. 
             dongle.ReadDelay = TimeSpan.Zero;

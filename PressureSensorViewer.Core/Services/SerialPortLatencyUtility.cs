@@ -171,8 +171,8 @@ public class SerialPortLatencyUtility
             }
 
             var timerHasValue = latencyTimer.HasValue;
-            var correctLatency = !(latencyTimer == 1);
-            if (asAdmin && timerHasValue && correctLatency)
+            var incorrectLatency = latencyTimer != SerialPortRegistry.CorrectLatencyTimerMilliseconds;
+            if (asAdmin && timerHasValue && incorrectLatency)
             {
                 correctedLatencyTimer = FixPortLatency(deviceParameters);
                 latencyTimer = GetLatencyValue(deviceParameters);
@@ -264,7 +264,7 @@ public class SerialPortLatencyUtility
     {
         try
         {
-            deviceParameters.SetValue(LatencyParametersKey, 1);
+            deviceParameters.SetValue(LatencyParametersKey, SerialPortRegistry.CorrectLatencyTimerMilliseconds);
             return true;
         }
         catch (Exception ex)
