@@ -239,7 +239,7 @@ namespace PressureSensorViewer.DesktopApp.ViewModels
                 return;
             }
             var sampleRateDouble = Math.Round(PressureSensor.SamplePeriod.TotalMilliseconds, 2);
-            SampleRateDisplay = $"{sampleRateDouble}{" ms"}";
+            SampleRateDisplay = $"{sampleRateDouble} ms";
         }
 
         private void UpdatePressureDisplay()

@@ -125,7 +125,7 @@ public class PlotControlViewModel : MvxViewModel
         }
     }
 
-    private int _filterSampleSize = 1;
+    private int _filterSampleSize = DataCollectionService.DefaultGroupFilterSamplesCount;
 
     public int FilterSampleSize
     {
@@ -217,7 +217,7 @@ public class PlotControlViewModel : MvxViewModel
 
     private void ResetFilterSamples()
     {
-        FilterSampleSize = 1;
+        FilterSampleSize = DataCollectionService.DefaultGroupFilterSamplesCount;
     }
 
     private void OnFilterSampleSizeChanged()
@@ -342,8 +342,7 @@ public class PlotControlViewModel : MvxViewModel
 
         var fullFilePath = _applicationSettings.GetFullFilePath();
 
-        var sensorIDs =
-            new List<string>(_deviceManager.AllPressureSensors.Keys).ToArray();
+        var sensorIDs = _deviceManager.AllPressureSensors.Keys.ToArray();
         var traceStartResult = _traceFileWriter.StartFileTrace(fullFilePath, sensorIDs);
         if (traceStartResult.Failure)
         {
@@ -373,7 +372,7 @@ public class PlotControlViewModel : MvxViewModel
         var saveFileDialog = new Microsoft.Win32.SaveFileDialog
         {
             FileName = FileWriterHelpers.GenerateTraceFileName(),
-            DefaultExt = ".csv",
+            DefaultExt = FileWriterHelpers.DefaultTraceFileExtension,
             Filter = "CSV documents (.csv)|*.csv",
             InitialDirectory = _applicationSettings.TraceDataFolder
         };

@@ -33,8 +33,8 @@ public partial class SetI2CAddressViewModel : MvxViewModel, INotifyDataErrorInfo
     
     private int? _newI2CAddress;
     
-    private int _minimumI2CAddress = 1;
-    private int _maximumI2CAddress = 127;
+    private int _minimumI2CAddress = PressureSensorHelpers.DefaultMinimumI2CAddress;
+    private int _maximumI2CAddress = PressureSensorHelpers.DefaultMaximumI2CAddress;
 
     private string _newI2CAddressEntry = string.Empty;
 

@@ -176,9 +176,9 @@ public class TraceFileSettingsViewModel : MvxViewModel
         return !_applicationSettings.IsCollectingData;
     }
 
-    private void OnSelectFileOption(FileNameLogicOption keyEventArgs)
+    private void OnSelectFileOption(FileNameLogicOption fileNameOption)
     {
-        _applicationSettings.FileNameLogicSetting = keyEventArgs;
+        _applicationSettings.FileNameLogicSetting = fileNameOption;
         
         RaisePropertyChanged(nameof(GenerateFileName));
         RaisePropertyChanged(nameof(EnterFileName));
