@@ -170,9 +170,7 @@ namespace ObveZa.NorveLin.Atom
 			}
 
 			// Do the command with the useful info.
-			var resultAtom = base.GetStatus(startIndex, numberOfValues);
-
-			return resultAtom;
+			return base.GetStatus(startIndex, numberOfValues);
 		}
 		/// <summary>
 		/// Gets the current state of the Atom Board.

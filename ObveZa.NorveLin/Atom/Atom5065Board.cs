@@ -88,8 +88,7 @@ namespace ObveZa.NorveLin.Atom
                 return new(ex);
             }
 
-            var result = base.GetStatus(startIndex, numberOfValues);
-            return result;
+            return base.GetStatus(startIndex, numberOfValues);
         }
 
         public Result<Atom5065SystemState> GetAtom5065SystemState()

@@ -111,14 +111,12 @@ namespace ObveZa.NorveLin.Atom
 
         public Result StartPump()
         {
-            var result = SetControl(PumpOn);
-            return result;
+            return SetControl(PumpOn);
         }
 
         public Result StopPump()
         {
-            var result = SetControl(PumpOff);
-            return result;
+            return SetControl(PumpOff);
         }
 
         public Result SaveParameters()

@@ -58,7 +58,7 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     /// Commands must be sent to the system controller of 0, setting the device number of a command to anything other
     /// than zero should result in NACK returned.
     /// </summary>
-    public const byte SystemCommandDeviceNumber = (byte)0;
+    public const byte SystemCommandDeviceNumber = 0;
 
     #endregion
 
@@ -746,9 +746,8 @@ public abstract class BaseCalbedorBoard : BaseDevice, IConnectedDevice
     /// </summary>
     public virtual Result SetBaudRate(CalbedorBaud baudRate)
     {
-        // Send: Convert the enum to an integer and then to a byte
-        int baudRateInt = (int)baudRate;
-        byte baudRateByte = (byte)baudRateInt;
+        // Send: Convert the enum to a byte
+        byte baudRateByte = (byte)baudRate;
         Result setBaudRate = this.Send(CalbedorCommand.SetBaudRate, SystemCommandDeviceNumber, baudRateByte);
 
         if (setBaudRate.Failure)

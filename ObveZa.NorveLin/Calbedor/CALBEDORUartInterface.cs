@@ -198,7 +198,7 @@ public class CALBEDORUartInterface : BaseDevice, ISerialInterface
     public Result<byte[]> Query(DeviceAddress deviceAddress, IEnumerable<byte> commandBytes, int? requestedDataBytes = null, TimeSpan? readDelay = null, TimeSpan? timeout = null)
     {
         // Send the command packet.
-        var sendDataResult = SendPacket((byte)deviceAddress, commandBytes, timeout);
+        var sendDataResult = SendPacket(deviceAddress, commandBytes, timeout);
         if (sendDataResult.Failure)
         {
             // Log error.
@@ -246,7 +246,7 @@ public class CALBEDORUartInterface : BaseDevice, ISerialInterface
     public Result<byte[]> SendPacket(byte deviceAddress, IEnumerable<byte> commandBytes, TimeSpan? timeout = null)
     {
         // Setup packet.
-        var encodedCommand = CALBEDORUartInterfaceHelpers.BuildEncodedQueryPacket((DeviceAddress)deviceAddress, commandBytes);
+        var encodedCommand = CALBEDORUartInterfaceHelpers.BuildEncodedQueryPacket(deviceAddress, commandBytes);
 
         // Create a string representation of the byte sequence.
         var encodedBytes = SerialPortHelpers.DefaultEncoding.GetBytes(encodedCommand);

@@ -197,9 +197,9 @@ namespace ObveZa.NorveLin.DGUDegassers.Helpers
 			for (var i = 0; i < count; i++)
 			{
 				var start = i * offset;
-				var highBit = dataBytes[start] << BitsPerBytes;
-				var lowBit = dataBytes[start + 1];
-				var value = (ushort)(highBit + lowBit);
+				var highByte = dataBytes[start] << BitsPerBytes;
+				var lowByte = dataBytes[start + 1];
+				var value = (ushort)(highByte + lowByte);
 				wordArray[i] = value;
 			}
 

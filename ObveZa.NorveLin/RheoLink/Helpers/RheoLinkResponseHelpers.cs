@@ -69,7 +69,7 @@ public static class RheoLinkResponseHelpers
         List<byte> checksumData = new List<byte>();
         // Calculate the address and add it to the collection.
         // Must shift address bits by 1 to get the correct address representation.
-        byte address = (byte)responseData.First().GetReadByteAsDeviceAddress();
+        byte address = responseData.First().GetReadByteAsDeviceAddress();
         // Add the address to the collection.
         checksumData.Add(address);
         // Calculate the number of bytes to take from the response data.
