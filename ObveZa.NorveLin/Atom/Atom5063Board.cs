@@ -112,8 +112,8 @@ namespace ObveZa.NorveLin.Atom
 		public override Result<string> GetFirmwarePartNumber()
 		{
 			// Get the part number of the firmware of the 5063 that is loaded onto the PCB from the queryable parameter.
-			var revisionLength = MaxStatusLength;
-			return GetFirmwarePartNumber(revisionLength);
+			var requestedDataBytes = MaxStatusLength;
+			return GetFirmwarePartNumber(requestedDataBytes);
 		}
 		/// <summary>
 		/// Gets the PCB part Number of the 5063 board.
@@ -124,8 +124,8 @@ namespace ObveZa.NorveLin.Atom
 		public override Result<string> GetPCBPartNumber()
 		{
 			// Get the part number of the PCB of the 5063 from the queryable parameter.
-			var revisionLength = MaxStatusLength;
-			return GetPCBPartNumber(revisionLength);
+			var requestedDataBytes = MaxStatusLength;
+			return GetPCBPartNumber(requestedDataBytes);
 		}
 
 		/// <summary>
@@ -315,10 +315,10 @@ namespace ObveZa.NorveLin.Atom
 			}
 
 			// Convert device integer to actual RPM value.
-			var actualVacuum = AtomBoardHelpers.ConvertDeviceIntegerToRPM(statusResult.Data.First());
+			var actualMotorSpeed = AtomBoardHelpers.ConvertDeviceIntegerToRPM(statusResult.Data.First());
 
 			// Return the result.
-			return actualVacuum;
+			return actualMotorSpeed;
 		}
 		/// <summary>
 		/// Gets the proportional value for PID Controls in millimeters of mercury.
@@ -480,10 +480,10 @@ namespace ObveZa.NorveLin.Atom
 			}
 
 			// Convert device integer to actual mmHg value.
-			var pidResult = AtomBoardHelpers.ConvertDeviceIntegerToPressure(statusResult.Data.First());
+			var filteredPressure = AtomBoardHelpers.ConvertDeviceIntegerToPressure(statusResult.Data.First());
 
 			// Return the result.
-			return pidResult;
+			return filteredPressure;
 		}
 
 		/// <summary>
