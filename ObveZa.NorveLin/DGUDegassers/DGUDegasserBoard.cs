@@ -333,8 +333,8 @@ public class DGUDegasserBoard
             _logger.Error(msg);
             return new Result<Pressure>(result.Exception);
         }
-        var adcCounts = result.Data;
-        var pressure = DGUDegasserHelpers.ConvertDeviceIntegerToPressure(adcCounts);
+        var pressureCounts = result.Data;
+        var pressure = DGUDegasserHelpers.ConvertDeviceIntegerToPressure(pressureCounts);
         return pressure;
     }
     /// <summary>
@@ -349,8 +349,8 @@ public class DGUDegasserBoard
             _logger.Error(msg);
             return new(result.Exception);
         }
-        var adcCounts = result.Data;
-        var rpm = DGUDegasserHelpers.ConvertDeviceIntegerToRPM(adcCounts);
+        var rpmCounts = result.Data;
+        var rpm = DGUDegasserHelpers.ConvertDeviceIntegerToRPM(rpmCounts);
         return rpm;
     }
     /// <summary>
@@ -399,8 +399,8 @@ public class DGUDegasserBoard
             _logger.Error(msg);
             return new Result<Pressure>(responseResult.Exception);
         }
-        var adcCounts = responseResult.Data.First();
-        var pressure = DGUDegasserHelpers.ConvertDeviceIntegerToPressure(adcCounts);
+        var pressureCounts = responseResult.Data.First();
+        var pressure = DGUDegasserHelpers.ConvertDeviceIntegerToPressure(pressureCounts);
         return pressure;
     }
     /// <summary>
